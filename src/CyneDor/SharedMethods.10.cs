@@ -5,13 +5,11 @@ using Grasshopper;
 using Grasshopper.Kernel.Data;
 using Rhino;
 using Rhino.Geometry;
-using static Laserfish_2._0.AddCut.CutFunctions;
-using static Laserfish_2._0.Preview.PreviewFunctions;
 
 
 namespace CyneDor
 {
-    internal static class SharedMethods // These are functions shared between the "Add Cut" and the "Preview" components
+    internal static partial class SharedMethods // These are functions shared between the "Add Cut" and the "Preview" components
     {
         /// <summary>
         /// For each parallel_cut branch with at least two curves, builds lines joining the first

@@ -12,10 +12,9 @@ using Grasshopper.Kernel.Types;
 using Rhino.Commands;
 using Rhino.Geometry;
 
-using LSProjectData;
 
 namespace CyneDor {
-    internal static class SharedMethods {
+    internal static partial class SharedMethods {
         internal static DataTree<Curve> Finalwall_bottom(DataTree<Brep> slab_z, DataTree<Brep> extrudeSrf_1, DataTree<Brep> extrudeSrf_crv_1, DataTree<Brep> extrudeSrf_2, DataTree<Brep> extrudeSrf_crv_2, DataTree<Brep> extrudeSrf_3, DataTree<Brep> extrudeSrf_crv_3, DataTree<Brep> extrudeSrf_4, DataTree<Brep> extrudeSrf_crv_4, DataTree<Brep> extrudeSrf_5, DataTree<Brep> extrudeSrf_crv_5, DataTree<Brep> extrudeSrf_window, DataTree<Brep> extrudeSrf_crv_window) {
             // --- Create Faceplate from Windows ---
             DataTree<Brep> facePlate = new DataTree<Brep>();

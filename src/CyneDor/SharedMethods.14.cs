@@ -314,9 +314,9 @@ namespace CyneDor
             DataTree<Curve> flatVertLines = seperateCurve.vertLine;
             DataTree<Curve> rotateLines = seperateCurve.rotateLine;
 
-            (DataTree<Curve> smallLines, DataTree<Curve> biggerLines, DataTree<Curve> longstLine) flatLinesGroup = Divide1Crv(flatLines);
+            (DataTree<Point3d> smallLines, DataTree<Point3d> biggerLines, DataTree<Curve> longstLine) flatLinesGroup = Divide1Crv(flatLines);
             DataTree<Curve> longstLineForE_d_wallEdgeLines = flatLinesGroup.longstLine;
-            (DataTree<Curve> smallLines, DataTree<Curve> biggerLines, DataTree<Curve> longstLine) smallLinesGroup = DivideMultiCrv(flatVertLines, rotateLines);
+            (DataTree<Point3d> smallLines, DataTree<Point3d> biggerLines, DataTree<Curve> longstLine) smallLinesGroup = DivideMultiCrv(flatVertLines, rotateLines);
             DataTree<Curve> longstLineForEWallEdgeLines = smallLinesGroup.longstLine;
 
             (DataTree<Curve> brepslongstLines, DataTree<Brep> breps) srfWithLongLines = DivideSrf(curveSurface, longstLineForE_d_wallEdgeLines, longstLineForEWallEdgeLines);

@@ -14,7 +14,7 @@ namespace CyneDor
     /// <summary>
     /// DrawLaserRhinos38 shared methods
     /// </summary>
-    internal static class SharedMethods
+    internal static partial class SharedMethods
     {
         internal static (DataTree<Curve>, DataTree<Curve>, DataTree<Curve>) Touched_line(
             DataTree<Curve> touchedCrv, DataTree<Curve> cutMid, DataTree<Point3d> cutMidPt,

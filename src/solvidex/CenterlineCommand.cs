@@ -6,7 +6,6 @@ using Rhino.DocObjects;
 using Rhino.Geometry;
 using Rhino.Input;
 using Rhino.Input.Custom;
-using SolviDex.Utilities.Features.ScriptComponents;
 using System;
 
 namespace solvidex

@@ -1,8 +1,6 @@
 using Rhino;
 using Rhino.Commands;
 using Rhino.UI;
-using SolviDex.Utilities.Features.ScriptComponents;
-using SolviDex.UI.UiWindows;
 
 namespace solvidex
 {

@@ -3,7 +3,7 @@ using Rhino.Commands;
 using Rhino.DocObjects;
 using Rhino.Input;
 using Rhino.Geometry;
-using CyneDor.SharedMethods;
+using static CyneDor.SharedMethods;
 
 namespace solvidex
 {
@@ -28,7 +28,7 @@ namespace solvidex
         protected override Result RunCommand(RhinoDoc doc, RunMode mode)
         {
             // Check if already logged in
-            if (GarveVanAccount.IsSignedIn())
+            if (LaserFishAccount.IsSignedIn())
             {
                 Ui.Info("You are already signed in.", "GarveVan");
                 // Being already signed in counts as success, not as an error.
@@ -36,7 +36,7 @@ namespace solvidex
             }
 
             // Call Login method
-            bool loginSuccess = GarveVanAccount.SignIn();
+            bool loginSuccess = LaserFishAccount.SignIn();
             
             // Print Result And Message
             RhinoApp.WriteLine(loginSuccess ? "GarveVan: Signed in." : "GarveVan: Sign-in canceled.");

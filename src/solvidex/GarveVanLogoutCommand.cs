@@ -3,7 +3,7 @@ using Rhino.Commands;
 using Rhino.DocObjects;
 using Rhino.Input;
 using Rhino.Geometry;
-using CyneDor.SharedMethods;
+using static CyneDor.SharedMethods;
 
 namespace solvidex
 {
@@ -28,7 +28,7 @@ namespace solvidex
         protected override Result RunCommand(RhinoDoc doc, RunMode mode)
         {
             // Check if not already logged in
-            if (!GarveVanAccount.IsSignedIn())
+            if (!LaserFishAccount.IsSignedIn())
             {
                 Ui.Info("You are not signed in.", "GarveVan");
                 // Not being signed in is reported but still returns Success.
@@ -36,7 +36,7 @@ namespace solvidex
             }
 
             // Sign Out
-            GarveVanAccount.SignOut();
+            LaserFishAccount.SignOut();
             // The sign-out is written to the command line and also shown in a message box.
             RhinoApp.WriteLine($"GarveVan: This device has been disconnected.");
             Ui.Info("You have been signed out.", "GarveVan");

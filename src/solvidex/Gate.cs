@@ -1,5 +1,5 @@
 using System;
-using CyneDor.SharedMethods;
+using static CyneDor.SharedMethods;
 
 namespace solvidex
 {
@@ -43,7 +43,7 @@ namespace solvidex
             }
 
             var r = LaserFishAccount.CheckEntitlement();
-            if (r == LaserFishAccount.EntResult.Granted)
+            if (r == LaserFishAccount.EntResult.Allowed)
                 return true;
 
             if (r == LaserFishAccount.EntResult.Unreachable)
@@ -79,7 +79,7 @@ namespace solvidex
         public static bool Recheck()
         {
             var r = LaserFishAccount.CheckEntitlement();
-            if (r == LaserFishAccount.EntResult.Granted)
+            if (r == LaserFishAccount.EntResult.Allowed)
                 return true;
 
             bool off = r == LaserFishAccount.EntResult.Unreachable;

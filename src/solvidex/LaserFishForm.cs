@@ -1,4 +1,4 @@
-using CyneDor.SharedMethods;
+using static CyneDor.SharedMethods;
 using Eto.Drawing;
 using Eto.Forms;
 using Grasshopper;

@@ -22,7 +22,7 @@ namespace solvidex
             // Only terrain, buildings, the environment box and per-building boxes are kept; the
             // other tuple members are discarded.
             var (terrainScaled, buildingsScaled, _, _, _, _, _, _, _, _, _, envBox, _, buildingBoundingBoxList, _, _, _, _) = SharedMethods.ScaleAndMove(
-                terrainTree, buildingsTree, scale: scale * currentDocUnit);
+                terrainTree, buildingsTree, null, null, null, null, null, null, null, null, null, scale: scale * currentDocUnit);
             progress?.Report(30);
 
             var contour_extrude = new DataTree<Brep>();
