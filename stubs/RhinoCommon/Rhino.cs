@@ -37,15 +37,6 @@ namespace Rhino
         public static void InvokeOnUiThread(Delegate method, params object[] args) => throw null;
         public static ToolbarFileCollection ToolbarFiles { get; set; }
     }
-    public static class RhinoMath
-    {
-        public const int UnsetIntIndex = -2147483647;
-        public const double HalfPI = 1.5707963267948966;
-        public const double PI = 3.141592653589793;
-        public static double ToRadians(double degrees) => throw null;
-        public static double ToDegrees(double radians) => throw null;
-        public static double UnitScale(UnitSystem from, UnitSystem to) => throw null;
-    }
     public class PersistentSettings
     {
         public bool GetBool(string key, bool defaultValue) => throw null;
