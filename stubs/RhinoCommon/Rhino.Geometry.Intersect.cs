@@ -20,11 +20,9 @@ using Color = System.Drawing.Color;
 
 namespace Rhino.Geometry.Intersect
 {
-    public static class Intersection
+    public static partial class Intersection
     {
         public static CurveIntersections CurveCurve(Curve curveA, Curve curveB, double tolerance, double overlapTolerance) => throw null;
-        public static bool CurveBrep(Curve curve, Brep brep, double tolerance, out Curve[] overlapCurves, out Point3d[] intersectionPoints) => throw null;
-        public static bool BrepBrep(Brep brepA, Brep brepB, double tolerance, out Curve[] intersectionCurves, out Point3d[] intersectionPoints) => throw null;
         public static bool LineLine(Line lineA, Line lineB, out double a, out double b, double tolerance, bool finiteSegments) => throw null;
     }
     public class CurveIntersections

@@ -153,3 +153,12 @@ namespace Rhino.Geometry
         public double Volume { get; set; }
     }
 }
+
+namespace Rhino.Geometry.Intersect
+{
+    public static partial class Intersection
+    {
+        public static bool CurveBrep(Curve curve, Brep brep, double tolerance, out Curve[] overlapCurves, out Point3d[] intersectionPoints) => throw null;
+        public static bool BrepBrep(Brep brepA, Brep brepB, double tolerance, out Curve[] intersectionCurves, out Point3d[] intersectionPoints) => throw null;
+    }
+}
