@@ -38,12 +38,54 @@ namespace Rhino.Geometry
     }
     public abstract class Curve : GeometryBase
     {
-        public Point3d PointAtStart { get; set; }
-        public Point3d PointAtEnd { get; set; }
-        public Vector3d TangentAtStart { get; set; }
-        public Interval Domain { get; set; }
-        public bool IsClosed { get; set; }
-        public Point3d PointAt(double t) => throw null;
+        // The polyline behind every stand-in curve: vertices (a closed curve repeats its first
+        // point at the end) and the increasing curve parameter at each vertex.
+        internal List<Point3d> Points = new List<Point3d>();
+        internal List<double> Ts = new List<double>();
+
+        protected internal Curve() { }
+        protected internal Curve(IEnumerable<Point3d> points, bool byLength) => SetPoints(points, byLength);
+
+        // Replaces the vertices; byLength: domain [0, length], else [0, n] with one unit per segment.
+        internal void SetPoints(IEnumerable<Point3d> points, bool byLength)
+        {
+            Points = new List<Point3d>(points);
+            Ts = new List<double>();
+            double t = 0;
+            for (int i = 0; i < Points.Count; i++)
+            {
+                t += i == 0 ? 0 : byLength ? Points[i].DistanceTo(Points[i - 1]) : 1;
+                Ts.Add(t);
+            }
+        }
+
+        public Point3d PointAtStart => Points.Count > 0 ? Points[0] : Point3d.Unset;
+        public Point3d PointAtEnd => Points.Count > 0 ? Points[Points.Count - 1] : Point3d.Unset;
+        public Vector3d TangentAtStart => TangentAt(Domain.T0);
+        public Interval Domain => Ts.Count > 0 ? new Interval(Ts[0], Ts[Ts.Count - 1]) : new Interval(0, 0);
+        public bool IsClosed => Points.Count >= 4 && PointAtStart.DistanceTo(PointAtEnd) <= RhinoMath.ZeroTolerance;
+
+        // Index i of the segment [Ts[i], Ts[i+1]] that holds t (end segments for t outside the domain).
+        internal int SegmentIndex(double t)
+        {
+            int n = Points.Count - 1, i = 0;
+            while (i < n - 1 && Ts[i + 1] <= t)
+            {
+                i++;
+            }
+            return i;
+        }
+
+        public Point3d PointAt(double t)
+        {
+            if (Points.Count < 2)
+            {
+                return PointAtStart;
+            }
+            int i = SegmentIndex(t);
+            double dt = Ts[i + 1] - Ts[i];
+            return dt > 0 ? Point3d.Lerp(Points[i], Points[i + 1], (t - Ts[i]) / dt) : Points[i];
+        }
         public Vector3d TangentAt(double t) => throw null;
         public Point3d PointAtNormalizedLength(double length) => throw null;
         public bool IsLinear() => throw null;
@@ -75,20 +117,26 @@ namespace Rhino.Geometry
         public static Curve CreateInterpolatedCurve(IEnumerable<Point3d> points, int degree) => throw null;
         public static bool DoDirectionsMatch(Curve curveA, Curve curveB) => throw null;
     }
+    // A line: domain [0, length].
     public class LineCurve : Curve
     {
-        public LineCurve(Point3d from, Point3d to) { }
-        public LineCurve(Line line) { }
+        public LineCurve(Point3d from, Point3d to) : base(new[] { from, to }, true) { }
+        public LineCurve(Line line) : this(line.From, line.To) { }
     }
+    // A polyline: domain [0, n], one unit per segment.
     public class PolylineCurve : Curve
     {
-        public PolylineCurve(IEnumerable<Point3d> points) { }
+        public PolylineCurve(IEnumerable<Point3d> points) : base(points, false) { }
     }
+    // Stand-in NURBS curves are of degree 1 through their points: domain [0, length].
     public class NurbsCurve : Curve
     {
+        internal NurbsCurve(IEnumerable<Point3d> points) : base(points, true) { }
     }
     public class CurveProxy : Curve
     {
+        protected internal CurveProxy() { }
+        protected internal CurveProxy(IEnumerable<Point3d> points, bool byLength) : base(points, byLength) { }
     }
     public class Polyline : Point3dList
     {
