@@ -109,23 +109,15 @@ namespace Rhino.Geometry
         internal static Vector3d Add(Vector3d a, Vector3d b) => new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public override string ToString() => $"{X},{Y},{Z}";
 
-        // A unit vector perpendicular to v (for v = Z this is the world X axis).
+        // A unit vector perpendicular to v, chosen as openNURBS does (for v = Z it is the world X axis).
         internal static Vector3d Perpendicular(Vector3d v)
         {
+            double[] c = { v.X, v.Y, v.Z }, r = new double[3];
             double ax = Math.Abs(v.X), ay = Math.Abs(v.Y), az = Math.Abs(v.Z);
-            Vector3d p;
-            if (az >= ax && az >= ay)
-            {
-                p = new Vector3d(v.Z, 0, -v.X);
-            }
-            else if (ay >= ax)
-            {
-                p = new Vector3d(0, v.Z, -v.Y);
-            }
-            else
-            {
-                p = new Vector3d(-v.Y, v.X, 0);
-            }
+            (int i, int j) = ay > ax ? (az > ay ? (2, 1) : az >= ax ? (1, 2) : (1, 0)) : az > ax ? (2, 0) : az > ay ? (0, 2) : (0, 1);
+            r[i] = -c[j];
+            r[j] = c[i];
+            var p = new Vector3d(r[0], r[1], r[2]);
             p.Unitize();
             return p;
         }
