@@ -428,6 +428,7 @@ namespace Rhino.Geometry
                 int m = lines.Count;
                 // Corner points at each junction k (before line k); open curves also get the end point at m.
                 var joints = new List<List<Vector3d>>();
+                int flipped = -1;
                 for (int k = 0; k <= m; k++)
                 {
                     var b = lines[k % m];
@@ -446,7 +447,12 @@ namespace Rhino.Geometry
                         joints.Add(new List<Vector3d> { new Vector3d(a.x + a.dx * a.len, a.y + a.dy * a.len, endZ) });
                         continue;
                     }
-                    double cross = a.dx * b.dy - a.dy * b.dx;
+                    double cross = a.dx * b.dy - a.dy * b.dx, sep = (b.y - a.y) * a.dx - (b.x - a.x) * a.dy;
+                    if (Math.Abs(cross) < 1e-12 && a.dx * b.dx + a.dy * b.dy < 0 && sep * (sep + 2 * distance) < 0)
+                    {
+                        // Opposite edges of a pocket narrower than the offset have passed each other.
+                        flipped = k;
+                    }
                     if (Math.Abs(cross) < 1e-12)
                     {
                         joints.Add(a.dx * b.dx + a.dy * b.dy > 0
@@ -466,6 +472,12 @@ namespace Rhino.Geometry
                     {
                         collapsed = k;
                     }
+                }
+                if (flipped >= 0)
+                {
+                    lines.RemoveAt(Math.Max(flipped, (flipped - 1 + m) % m));
+                    lines.RemoveAt(Math.Min(flipped, (flipped - 1 + m) % m));
+                    continue;
                 }
                 if (collapsed >= 0)
                 {
