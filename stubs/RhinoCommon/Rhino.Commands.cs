@@ -1,30 +1,28 @@
+// Stand-in for RhinoCommon's Rhino.Commands: commands registered by a loaded plug-in and run by
+// their English name (RhinoApp.RunScript).
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
-using Rhino;
-using Rhino.Collections;
-using Rhino.Commands;
-using Rhino.Display;
-using Rhino.DocObjects;
-using Rhino.DocObjects.Tables;
-using Rhino.Geometry;
-using Rhino.Geometry.Collections;
-using Rhino.Geometry.Intersect;
-using Rhino.Input;
-using Rhino.Input.Custom;
-using Rhino.PlugIns;
-using Rhino.UI;
-using Eto.Forms;
-using Color = System.Drawing.Color;
 
 namespace Rhino.Commands
 {
     public abstract class Command
     {
+        private static readonly Dictionary<string, Command> Registered =
+            new Dictionary<string, Command>(StringComparer.OrdinalIgnoreCase);
+
         protected Command() { }
         public abstract string EnglishName { get; }
         protected abstract Result RunCommand(RhinoDoc doc, RunMode mode);
+
+        // The result of the command that ran last.
+        public static Result LastCommandResult { get; private set; }
+
+        internal static void Register(Command command) => Registered[command.EnglishName] = command;
+
+        internal static Command Find(string englishName) =>
+            Registered.TryGetValue(englishName, out var command) ? command : null;
+
+        internal void Run(RhinoDoc doc) => LastCommandResult = RunCommand(doc, default);
     }
     public enum Result { Success, Cancel, Nothing }
     public enum RunMode {  }

@@ -1,32 +1,26 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Reflection;
-using Rhino;
-using Rhino.Collections;
-using Rhino.Commands;
-using Rhino.Display;
-using Rhino.DocObjects;
-using Rhino.DocObjects.Tables;
+// Stand-in for RhinoCommon's Rhino.Display: a view of the document with nothing to draw on.
 using Rhino.Geometry;
-using Rhino.Geometry.Collections;
-using Rhino.Geometry.Intersect;
-using Rhino.Input;
-using Rhino.Input.Custom;
-using Rhino.PlugIns;
-using Rhino.UI;
-using Eto.Forms;
-using Color = System.Drawing.Color;
 
 namespace Rhino.Display
 {
     public class RhinoView
     {
-        public RhinoViewport ActiveViewport { get; set; }
-        public void Redraw() => throw null;
+        public RhinoViewport ActiveViewport { get; } = new RhinoViewport();
+        // Nothing to draw on without a screen.
+        public void Redraw() { }
     }
     public class RhinoViewport
     {
-        public bool ZoomBoundingBox(BoundingBox box) => throw null;
+        // The box the view was last zoomed to.
+        internal BoundingBox Zoomed;
+
+        // An invalid box leaves the view as it is and gives false.
+        public bool ZoomBoundingBox(BoundingBox box)
+        {
+            if (!box.IsValid)
+                return false;
+            Zoomed = box;
+            return true;
+        }
     }
 }

@@ -1,38 +1,52 @@
-using System;
-using System.Collections;
+// Stand-in for RhinoCommon's GetObject. With no one to click, it selects every object of the active
+// document that passes its filters, as a user selecting them all would.
 using System.Collections.Generic;
-using System.Reflection;
-using Rhino;
-using Rhino.Collections;
-using Rhino.Commands;
-using Rhino.Display;
+using System.Linq;
 using Rhino.DocObjects;
-using Rhino.DocObjects.Tables;
 using Rhino.Geometry;
-using Rhino.Geometry.Collections;
-using Rhino.Geometry.Intersect;
 using Rhino.Input;
-using Rhino.Input.Custom;
-using Rhino.PlugIns;
-using Rhino.UI;
-using Eto.Forms;
-using Color = System.Drawing.Color;
 
 namespace Rhino.Input.Custom
 {
     public delegate bool GetObjectGeometryFilter(RhinoObject rhObject, GeometryBase geometry, ComponentIndex componentIndex);
     public class GetObject
     {
+        private string _prompt;
+        private GetObjectGeometryFilter _filter;
+        private bool _postSelect = true;
+        private List<RhinoObject> _picked = new List<RhinoObject>();
+
         public GetObject() { }
-        public void SetCommandPrompt(string prompt) => throw null;
+        public void SetCommandPrompt(string prompt) => _prompt = prompt;
         public ObjectType GeometryFilter { get; set; }
-        public void SetCustomGeometryFilter(GetObjectGeometryFilter filter) => throw null;
+        public void SetCustomGeometryFilter(GetObjectGeometryFilter filter) => _filter = filter;
         public bool GroupSelect { get; set; }
         public bool SubObjectSelect { get; set; }
-        public void EnablePreSelect(bool enable, bool ignoreUnacceptablePreselectedObjects) => throw null;
-        public void EnablePostSelect(bool enable) => throw null;
-        public GetResult GetMultiple(int minimumNumber, int maximumNumber) => throw null;
-        public int ObjectCount { get; set; }
-        public ObjRef Object(int index) => throw null;
+
+        // The documents hold no pre-selection, so this has nothing to take.
+        public void EnablePreSelect(bool enable, bool ignoreUnacceptablePreselectedObjects) { }
+
+        public void EnablePostSelect(bool enable) => _postSelect = enable;
+
+        // A maximum of 0 means no limit. Cancel when fewer than the minimum qualify.
+        public GetResult GetMultiple(int minimumNumber, int maximumNumber)
+        {
+            var doc = RhinoDoc.ActiveDoc;
+            var fit = !_postSelect || doc == null ? new List<RhinoObject>() : doc.Objects.All.Where(Passes).ToList();
+            if (maximumNumber > 0)
+                fit = fit.Take(maximumNumber).ToList();
+            RhinoApp.WriteLine($"{_prompt}: {fit.Count} object(s) selected");
+            if (fit.Count < minimumNumber)
+                fit.Clear();
+            _picked = fit;
+            return fit.Count > 0 ? GetResult.Object : GetResult.Cancel;
+        }
+
+        public int ObjectCount => _picked.Count;
+        public ObjRef Object(int index) => new ObjRef(_picked[index]);
+
+        private bool Passes(RhinoObject o) =>
+            (GeometryFilter == 0 || (GeometryFilter.HasFlag(ObjectType.Curve) && o.Geometry is Curve))
+            && (_filter == null || _filter(o, o.Geometry, default));
     }
 }

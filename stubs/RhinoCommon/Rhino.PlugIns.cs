@@ -1,34 +1,50 @@
+// Stand-in for RhinoCommon's Rhino.PlugIns: a plug-in, its settings (a file under the user's home,
+// so they last across starts) and the host's loading of it.
 using System;
-using System.Collections;
-using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Reflection;
-using Rhino;
-using Rhino.Collections;
 using Rhino.Commands;
-using Rhino.Display;
-using Rhino.DocObjects;
-using Rhino.DocObjects.Tables;
-using Rhino.Geometry;
-using Rhino.Geometry.Collections;
-using Rhino.Geometry.Intersect;
-using Rhino.Input;
-using Rhino.Input.Custom;
-using Rhino.PlugIns;
-using Rhino.UI;
-using Eto.Forms;
-using Color = System.Drawing.Color;
 
 namespace Rhino.PlugIns
 {
     public abstract class PlugIn
     {
+        private PersistentSettings _settings;
+
         protected PlugIn() { }
-        public virtual PlugInLoadTime LoadTime => throw null;
-        protected virtual LoadReturnCode OnLoad(ref string errorMessage) => throw null;
-        public PersistentSettings Settings { get; set; }
-        public void SaveSettings() => throw null;
-        public Assembly Assembly { get; set; }
+        public virtual PlugInLoadTime LoadTime => PlugInLoadTime.WhenNeeded;
+        protected virtual LoadReturnCode OnLoad(ref string errorMessage) => LoadReturnCode.Success;
+
+        // $HOME/.config/<assembly name>/settings.txt
+        public PersistentSettings Settings => _settings ??= new PersistentSettings(Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".config",
+            Assembly.GetName().Name, "settings.txt"));
+
+        public void SaveSettings() => Settings.Save();
+        public Assembly Assembly => GetType().Assembly;
+
+        // Host side: loads the plug-in assembly at path: creates its PlugIn and its commands, then
+        // calls OnLoad. The commands become runnable only when OnLoad succeeds.
+        public static bool LoadPlugIn(string path)
+        {
+            var types = System.Reflection.Assembly.LoadFrom(path).GetTypes().Where(t => !t.IsAbstract).ToList();
+            var type = types.FirstOrDefault(t => t.IsSubclassOf(typeof(PlugIn)));
+            if (type == null)
+                return false;
+            var plugIn = (PlugIn)Activator.CreateInstance(type);
+            var commands = types.Where(t => t.IsSubclassOf(typeof(Command)))
+                                .Select(t => (Command)Activator.CreateInstance(t)).ToList();
+            string error = null;
+            if (plugIn.OnLoad(ref error) != LoadReturnCode.Success)
+            {
+                RhinoApp.WriteLine(error ?? type.Name + " failed to load.");
+                return false;
+            }
+            commands.ForEach(Command.Register);
+            return true;
+        }
     }
-    public enum PlugInLoadTime { AtStartup }
+    public enum PlugInLoadTime { AtStartup, WhenNeeded }
     public enum LoadReturnCode { Success }
 }

@@ -1,41 +1,67 @@
-using System;
-using System.Collections;
+// Stand-in for RhinoCommon's Rhino.UI: the main window and the open toolbar (.rui) files. Toolbar
+// state is kept in memory for the life of the process; the files are only read.
 using System.Collections.Generic;
-using System.Reflection;
-using Rhino;
-using Rhino.Collections;
-using Rhino.Commands;
-using Rhino.Display;
-using Rhino.DocObjects;
-using Rhino.DocObjects.Tables;
-using Rhino.Geometry;
-using Rhino.Geometry.Collections;
-using Rhino.Geometry.Intersect;
-using Rhino.Input;
-using Rhino.Input.Custom;
-using Rhino.PlugIns;
-using Rhino.UI;
+using System.Linq;
+using System.Xml.Linq;
 using Eto.Forms;
-using Color = System.Drawing.Color;
 
 namespace Rhino.UI
 {
     public static class RhinoEtoApp
     {
+        // Set by the host; null when it has no main window.
         public static Window MainWindow { get; set; }
     }
     public class ToolbarFileCollection
     {
-        public ToolbarFile FindByPath(string path) => throw null;
-        public ToolbarFile Open(string path) => throw null;
+        private readonly List<ToolbarFile> _open = new List<ToolbarFile>();
+
+        internal ToolbarFileCollection() { }
+
+        public ToolbarFile FindByPath(string path) =>
+            _open.FirstOrDefault(f => f.Path == System.IO.Path.GetFullPath(path));
+
+        // Reads the file's toolbar groups and whether each is shown; null when it can't be read.
+        public ToolbarFile Open(string path)
+        {
+            var found = FindByPath(path);
+            if (found != null)
+                return found;
+            try
+            {
+                var groups = XDocument.Load(path).Descendants("tool_bar_group")
+                    .Select(g => new ToolbarGroup
+                    {
+                        Visible = (bool?)g.Element("dock_bar_info")?.Attribute("visible") ?? false
+                    })
+                    .ToList();
+                var file = new ToolbarFile(System.IO.Path.GetFullPath(path), groups);
+                _open.Add(file);
+                return file;
+            }
+            catch
+            {
+                return null;
+            }
+        }
     }
     public class ToolbarFile
     {
-        public int GroupCount { get; set; }
-        public ToolbarGroup GetGroup(int index) => throw null;
+        private readonly List<ToolbarGroup> _groups;
+
+        internal ToolbarFile(string path, List<ToolbarGroup> groups)
+        {
+            Path = path;
+            _groups = groups;
+        }
+
+        internal string Path { get; }
+        public int GroupCount => _groups.Count;
+        public ToolbarGroup GetGroup(int index) => index >= 0 && index < _groups.Count ? _groups[index] : null;
     }
     public class ToolbarGroup
     {
+        internal ToolbarGroup() { }
         public bool Visible { get; set; }
     }
 }
