@@ -36,10 +36,9 @@ namespace Rhino.Input.Custom
             if (maximumNumber > 0)
                 fit = fit.Take(maximumNumber).ToList();
             RhinoApp.WriteLine($"{_prompt}: {fit.Count} object(s) selected");
-            if (fit.Count < minimumNumber)
-                fit.Clear();
-            _picked = fit;
-            return fit.Count > 0 ? GetResult.Object : GetResult.Cancel;
+            bool enough = fit.Count >= minimumNumber;
+            _picked = enough ? fit : new List<RhinoObject>();
+            return enough ? GetResult.Object : GetResult.Cancel;
         }
 
         public int ObjectCount => _picked.Count;
