@@ -1,60 +1,73 @@
-using System;
+// Stand-in for RhinoCommon's brep and mesh component lists: views of the lists a Brep or Mesh
+// holds.
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
-using Rhino;
-using Rhino.Collections;
-using Rhino.Commands;
-using Rhino.Display;
-using Rhino.DocObjects;
-using Rhino.DocObjects.Tables;
 using Rhino.Geometry;
-using Rhino.Geometry.Collections;
-using Rhino.Geometry.Intersect;
-using Rhino.Input;
-using Rhino.Input.Custom;
-using Rhino.PlugIns;
-using Rhino.UI;
-using Eto.Forms;
-using Color = System.Drawing.Color;
 
 namespace Rhino.Geometry.Collections
 {
     public class BrepFaceList
     {
-        public int Count { get; set; }
-        public BrepFace this[int index] => throw null;
-        public bool ShrinkFaces() => throw null;
-        public bool SplitKinkyFaces() => throw null;
-        public IEnumerator<BrepFace> GetEnumerator() => throw null;
+        readonly Brep b;
+
+        internal BrepFaceList(Brep brep) { b = brep; }
+        public int Count => b.F.Count;
+        public BrepFace this[int index] => b.F[index];
+        // A planar face's surface already spans just its loops, and a plane has no kinks: there is
+        // nothing to shrink or split, which RhinoCommon reports as success.
+        public bool ShrinkFaces() => true;
+        public bool SplitKinkyFaces() => true;
+        public IEnumerator<BrepFace> GetEnumerator() => b.F.GetEnumerator();
     }
+
     public class BrepEdgeList : IEnumerable<BrepEdge>
     {
-        public int Count { get; set; }
-        public BrepEdge this[int index] => throw null;
-        public IEnumerator<BrepEdge> GetEnumerator() => throw null;
-        IEnumerator IEnumerable.GetEnumerator() => throw null;
+        readonly Brep b;
+
+        internal BrepEdgeList(Brep brep) { b = brep; }
+        public int Count => b.E.Count;
+        public BrepEdge this[int index] => b.E[index];
+        public IEnumerator<BrepEdge> GetEnumerator() => b.E.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
+
     public class BrepVertexList : IEnumerable<BrepVertex>
     {
-        public BrepVertex this[int index] => throw null;
-        public IEnumerator<BrepVertex> GetEnumerator() => throw null;
-        IEnumerator IEnumerable.GetEnumerator() => throw null;
+        readonly Brep b;
+
+        internal BrepVertexList(Brep brep) { b = brep; }
+        public BrepVertex this[int index] => b.Vx[index];
+        public IEnumerator<BrepVertex> GetEnumerator() => b.Vx.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
+
     public class BrepLoopList
     {
-        public IEnumerator<BrepLoop> GetEnumerator() => throw null;
+        readonly List<BrepLoop> l;
+
+        internal BrepLoopList(List<BrepLoop> loops) { l = loops; }
+        public IEnumerator<BrepLoop> GetEnumerator() => l.GetEnumerator();
     }
+
     public class MeshVertexList
     {
-        public int Count { get; set; }
-        public Point3d Point3dAt(int index) => throw null;
-        public void AddVertices(IEnumerable<Point3d> vertices) => throw null;
+        internal List<Point3d> P = new List<Point3d>();
+
+        public int Count => P.Count;
+        public Point3d Point3dAt(int index) => P[index];
+        public void AddVertices(IEnumerable<Point3d> vertices) => P.AddRange(vertices);
     }
+
     public class MeshFaceList
     {
-        public int Count { get; set; }
-        public int AddFace(MeshFace face) => throw null;
-        public IEnumerator<MeshFace> GetEnumerator() => throw null;
+        internal List<MeshFace> F = new List<MeshFace>();
+
+        public int Count => F.Count;
+        public int AddFace(MeshFace face)
+        {
+            F.Add(face);
+            return F.Count - 1;
+        }
+        public IEnumerator<MeshFace> GetEnumerator() => F.GetEnumerator();
     }
 }
