@@ -346,7 +346,6 @@ namespace Rhino.Geometry
                 }
                 Plane pl = fs[0].Frame;
                 var nodes = new Nodes(Tol);
-                var others = new HashSet<int>(F.Except(fs).SelectMany(f => f.L.SelectMany(r => r)).Select(x => nodes[x]));
                 var pts = fs.SelectMany(f => f.L.SelectMany(r => r)).ToList();
                 var segs = new HashSet<(int, int)>();
                 foreach (BrepFace f in fs)
@@ -378,10 +377,15 @@ namespace Rhino.Geometry
                             break;
                         }
                     }
-                    rings.Add(Planar.Straighten(ring, x => others.Contains(nodes[x]), tolerance));
+                    rings.Add(ring);
                 }
                 faces.AddRange(Planar.Nest(rings, pl, tolerance));
             }
+            // Vertices left lying straight in every loop that holds them go.
+            var at = new Nodes(Tol);
+            var bent = new HashSet<int>(faces.SelectMany(l => l).SelectMany(r => r.Where((x, i) =>
+                new Line(r[(i + r.Count - 1) % r.Count], r[(i + 1) % r.Count]).ClosestPoint(x, true).DistanceTo(x) > tolerance)).Select(x => at[x]));
+            faces = faces.Select(l => l.Select(r => r.Where(x => bent.Contains(at[x])).ToList()).ToList()).ToList();
             F = faces.Select(l => new BrepFace(l)).ToList();
             Build();
             return true;

@@ -188,26 +188,6 @@ namespace Rhino.Geometry
             return Clean(res, tol);
         }
 
-        // The ring without points that lie on the segment between their neighbours (within tol),
-        // except those kept.
-        internal static List<Point3d> Straighten(List<Point3d> r, Func<Point3d, bool> keep, double tol)
-        {
-            for (int i = 0; i < r.Count && r.Count > 3;)
-            {
-                var s = new Line(r[(i + r.Count - 1) % r.Count], r[(i + 1) % r.Count]);
-                if (!keep(r[i]) && s.ClosestPoint(r[i], true).DistanceTo(r[i]) <= tol)
-                {
-                    r.RemoveAt(i);
-                    i = Math.Max(0, i - 1);
-                }
-                else
-                {
-                    i++;
-                }
-            }
-            return r;
-        }
-
         // Cuts a region (outer ring, then holes, as Nest gives them) by segments in its plane. The
         // segments inside the region and its rings make a planar graph; its bounded faces inside
         // the region are the pieces, each an outer ring with the holes that fall in it.
