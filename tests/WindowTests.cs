@@ -114,7 +114,7 @@ namespace solvidex.Tests
         public TextBox ScaleBox => ScaleInput;
         public DropDown Units => UnitsInput;
 
-        public double[] Size(RowItem item)
+        public double[] ParsedSize(RowItem item)
         {
             ParseSize(item, out var l, out var w, out var t);
             return new[] { l, w, t };
@@ -297,11 +297,11 @@ namespace solvidex.Tests
             HeadlessPlatform.Click(Model.Button(window, "+"));
             var row = new RowItem { L = "10", W = "2.5", T = "x" };
             Assert.Equal(5, Model.All<Label>(window).Count(l => l.Text.StartsWith("inch")));
-            Assert.Equal(new[] { 254, 63.5, 0 }, window.Size(row));
+            Assert.Equal(new[] { 254, 63.5, 0 }, window.ParsedSize(row));
             Assert.Single(Model.Boxes(window, "0.004"));
 
             window.Units.SelectedIndex = 1;
-            Assert.Equal(new[] { 100.0, 25, 0 }, window.Size(row));
+            Assert.Equal(new[] { 100.0, 25, 0 }, window.ParsedSize(row));
             Assert.Equal(3, Model.All<Label>(window).Count(l => l.Text == "cm"));
             Assert.Equal(2, Model.All<Label>(window).Count(l => l.Text == "cm x"));
             Assert.Single(Model.Boxes(window, "0.01"));
