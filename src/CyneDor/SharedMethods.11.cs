@@ -393,26 +393,27 @@ namespace CyneDor
                     var edgesOverlapped = naked_edges
                         .Where(ne => sharedEdges.Any(se =>
                         {
-                            // Overlap is tested both ways, each curve's endpoints against the
-                            // other. This way a shared edge that is shorter or longer than the
-                            // naked edge still matches.
+                            // Overlap is tested both ways: both endpoints of one curve must lie
+                            // on the other. This way a shared edge that is shorter or longer than
+                            // the naked edge still matches, while an edge that only touches it at
+                            // a corner does not.
                             se.ClosestPoint(ne.PointAtStart, out var t); // to check whether the point is on the edge
-                            if (se.PointAt(t).DistanceTo(ne.PointAtStart) < Tol()) return true;
+                            bool startOn = se.PointAt(t).DistanceTo(ne.PointAtStart) < Tol();
                             se.ClosestPoint(ne.PointAtEnd, out t);
-                            if (se.PointAt(t).DistanceTo(ne.PointAtEnd) < Tol()) return true;
+                            if (startOn && se.PointAt(t).DistanceTo(ne.PointAtEnd) < Tol()) return true;
 
                             ne.ClosestPoint(se.PointAtStart, out t);
-                            if (ne.PointAt(t).DistanceTo(se.PointAtStart) < Tol()) return true;
+                            startOn = ne.PointAt(t).DistanceTo(se.PointAtStart) < Tol();
                             ne.ClosestPoint(se.PointAtEnd, out t);
-                            if (ne.PointAt(t).DistanceTo(se.PointAtEnd) < Tol()) return true;
+                            if (startOn && ne.PointAt(t).DistanceTo(se.PointAtEnd) < Tol()) return true;
 
                             return false;
                         }))
                         .ToList();
 
                     // A top piece is dropped when at least two of its naked edges shorter than the
-                    // thickness touch shared edges. Example: with thickness 4, a strip whose two
-                    // 3-long ends both meet neighbours is flagged and left out below.
+                    // thickness lie along shared edges. Example: with thickness 4, a strip whose
+                    // two 3-long ends both meet neighbours is flagged and left out below.
                     if (edgesOverlapped.Where(e => e.GetLength() < thickness).ToList().Count >= 2)
                     {
                         edgeOverlaps[i] = true;

@@ -79,7 +79,8 @@ namespace CyneDor {
 
             foreach (var path in slab_z.Paths) {
                 // Only the first face of the first brep in each slab branch sets the level and
-                // outline.
+                // outline; an empty branch has none.
+                if (slab_z.Branch(path).Count == 0) continue;
                 BrepFace slabFace = slab_z.Branch(path)[0].Faces[0];
                 Curve slabOutline = null;
                 foreach (BrepLoop loop in slabFace.Loops) {

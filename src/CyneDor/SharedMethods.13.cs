@@ -47,7 +47,7 @@ namespace CyneDor
             var pathCounts = new Dictionary<string, int>();
 
             // Process Vertical Breps (High Priority)
-            foreach (var path in widSrf_final.Paths)
+            foreach (var path in widSrf_final?.Paths ?? new List<GH_Path>())
             {
                 int counter = 0;
                 foreach (var brep in widSrf_final.Branch(path))
@@ -294,12 +294,13 @@ namespace CyneDor
                 edgeDir.Z = 0;
                 edgeDir.Unitize();
 
-                // Calculate angle to align to X-WorldXY
+                // Calculate angle to align to X-WorldXY, measured counter-clockwise from the edge
+                // to the X axis
                 double rad = Vector3d.VectorAngle(edgeDir, Vector3d.XAxis, Plane.WorldXY);
 
-                // Rotate Clockwise
+                // Rotate counter-clockwise by that angle
                 var aligned = b.DuplicateBrep();
-                aligned.Transform(Transform.Rotation(-rad, Vector3d.ZAxis, pivot));
+                aligned.Transform(Transform.Rotation(rad, Vector3d.ZAxis, pivot));
                 return aligned;
             }
 
@@ -367,6 +368,8 @@ namespace CyneDor
                 {
                     if (sheetIdx == sheets.Count)
                     {
+                        // A part too big for a sheet either way opens no new sheet.
+                        if (!variants.Any(v => v.W <= length && v.H <= width)) break;
                         sheets.Add(new List<PlacedItem>());
                     }
 

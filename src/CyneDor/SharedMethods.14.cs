@@ -354,20 +354,22 @@ namespace CyneDor
             DataTree<Curve> LineAfterConnect = new DataTree<Curve>();
             int ltCon = 0;
 
-            // LineAfterConnect is still empty when it is merged here, so this tree only holds the
-            // unconnected lines and the middle lines.
+            // LineAfterConnect is still empty when it is merged here, so this tree starts with the
+            // unconnected lines and the middle lines; the loop below adds each pass's lines.
             DataTree<Curve> extendUnion2NotConvert = new DataTree<Curve>();
             extendUnion2NotConvert.MergeTree(LowerBranch(unQCrv));
             extendUnion2NotConvert.MergeTree(LowerBranch(uSrflongestEdgelines));
             extendUnion2NotConvert.MergeTree(LowerBranch(LineAfterConnect));
             extendUnion2NotConvert.MergeTree(middleLineForE_out_wall);
-            // ConnectLine is called at most seven times: ltCon is tested from 0 through 6. It
+            // ConnectLine is called at most seven times: ltCon is tested from 0 through 6. Each
+            // pass's lines join the next pass's input, so only ends still free are extended. It
             // stops early once a call returns nothing.
             do
             {
                 DataTree<Curve> connectedLines = ConnectLine(brepOutlineCrv, extendUnion2NotConvert, middleLineForE_out_wall);
                 if (connectedLines == null || connectedLines.DataCount == 0) break;
                 LineAfterConnect.MergeTree(connectedLines);
+                extendUnion2NotConvert.MergeTree(connectedLines);
             } while (ltCon++ <= 5);
             DataTree<Curve> extendUnion2 = new DataTree<Curve>();
             extendUnion2.MergeTree(LowerBranch(unQCrv));
@@ -460,8 +462,7 @@ namespace CyneDor
             concAndConvCrvs4obtuseOneside.MergeTree(convCrvs4obtuse);
 
             DataTree<Curve> extAcutePart = CutLines_acute(acutePtswithEdge, product, prodBrep, acutePts, concAndConvCrvs4acuteOneside).Item2;
-            // The obtuse cut is given the acute points, as written, and not the obtuse ones.
-            DataTree<Curve> extObtusePart = CutLines_obtuse(obtusePtswithEdge, product, prodBrep, acutePts, concAndConvCrvs4obtuseOneside).Item2;
+            DataTree<Curve> extObtusePart = CutLines_obtuse(obtusePtswithEdge, product, prodBrep, obtusePts, concAndConvCrvs4obtuseOneside).Item2;
 
             // The right-angle cuts are checked against the acute and obtuse cuts before all three
             // sets are merged.

@@ -378,12 +378,12 @@ internal static partial class SharedMethods
         double numSpans = diag.Length;
         List<Brep> cutters = new List<Brep>();
         // Each tile step is 40 units smaller than the sheet, giving a margin on every sheet; a
-        // length or width of 40 or less gives a non-positive step.
+        // length or width of 40 or less gives a non-positive step, and no cut along that axis.
         double stepX = length - 40;
         double stepY = width - 40;
         // Cutting starts one step in from the minimum and stops before the maximum, so no plane
         // lies on the outer edge.
-        for (double x = allBbox.Min.X + stepX; x < allBbox.Max.X; x += stepX)
+        for (double x = allBbox.Min.X + stepX; stepX > 0 && x < allBbox.Max.X; x += stepX)
         {
             Plane p = new Plane(new Point3d(x, 0, 0), Vector3d.XAxis);
             PlaneSurface ps = new PlaneSurface(
@@ -394,7 +394,7 @@ internal static partial class SharedMethods
             cutters.Add(ps.ToBrep());
         }
 
-        for (double y = allBbox.Min.Y + stepY; y < allBbox.Max.Y; y += stepY)
+        for (double y = allBbox.Min.Y + stepY; stepY > 0 && y < allBbox.Max.Y; y += stepY)
         {
             Plane p = new Plane(new Point3d(0, y, 0), Vector3d.YAxis);
             PlaneSurface ps = new PlaneSurface(
@@ -410,6 +410,9 @@ internal static partial class SharedMethods
         foreach (var path in input.Paths)
         {
             var breps = input.Branch(path);
+            // Each piece of a split branch gets its own index, so pieces of different input
+            // breps never share a path.
+            int pieceIndex = 0;
             for (int i = 0; i < breps.Count; i++)
             {
                 var inputBrep = breps[i];
@@ -425,16 +428,14 @@ internal static partial class SharedMethods
                 var pieces = inputBrep.Split(cutters, Tol());
                 if (pieces == null || pieces.Length == 0)
                 {
-                    var p = new GH_Path(path.Indices.Append(i).ToArray());
+                    var p = new GH_Path(path.Indices.Append(pieceIndex++).ToArray());
                     results.Add(inputBrep, p);
                 }
                 else
                 {
                     for (int j = 0; j < pieces.Length; j++)
                     {
-                        // Pieces get the loop index j appended, so several input breps in one
-                        // branch may share paths and mix their pieces.
-                        var p = new GH_Path(path.Indices.Append(j).ToArray());
+                        var p = new GH_Path(path.Indices.Append(pieceIndex++).ToArray());
                         results.Add(pieces[j], p);
                     }
                 }

@@ -253,8 +253,8 @@ namespace CyneDor
 
         /// <summary>
         /// Takes the topmost horizontal faces per path and splits each one along an inward offset
-        /// of its outer loop, one thickness in from the edge. Returns the inner pieces first and
-        /// the outer rims second.
+        /// of its outer loop, one thickness in from the edge. Returns the outer rims first and
+        /// the inner pieces second.
         /// </summary>
         internal static (Grasshopper.DataTree<Rhino.Geometry.Brep>,Grasshopper.DataTree<Rhino.Geometry.Brep>) OffsetThickness(Grasshopper.DataTree<Rhino.Geometry.Brep> input,double thickness)
         {

@@ -82,6 +82,12 @@ namespace CyneDor
             var newPts = new List<Point3d>();
             for (int i = 0; i < pts_num; i++)
             {
+                // An open polyline keeps both its ends; only a closed one wraps around.
+                if (!pl_closed && (i == 0 || i == pts_num - 1))
+                {
+                    newPts.Add(pl[i]);
+                    continue;
+                }
                 int prev = (i - 1 + pts_num) % pts_num;
                 int next = (i + 1) % pts_num;
 
@@ -406,7 +412,7 @@ namespace CyneDor
                     }
 
                     // Unset keeps one vector per point in the same order. ExpandCrv depends on
-                    // this and skips any branch where the counts differ.
+                    // this, skips any branch where the counts differ, and casts no ray for it.
                     if (!found)
                         result.Add(Vector3d.Unset, path);
                 }
@@ -438,7 +444,8 @@ namespace CyneDor
                 {
                     var pt = ptList[i];
                     var vec = vecList[i];
-                    vec.Unitize();
+                    // A point whose vector stayed unset has no direction to cast along.
+                    if (!vec.Unitize()) continue;
 
                     // The ray is 1e6 units long, so a target farther away than that is never
                     // reached.

@@ -304,10 +304,12 @@ namespace CyneDor
                     // trim the lowered breps
                     List<Curve> splittingCurves = lowerCurves.PathExists(path) ? lowerCurves.Branch(path) : new List<Curve>();
                     // Each brep is split by the curves of its own path, or by none when that path
-                    // is missing.
+                    // is missing. A brep that nothing splits is kept whole.
                     Brep[] splitBreps = brep.Split(splittingCurves, Tol());
                     if (splitBreps != null && splitBreps.Length > 0)
                         finalBreps.AddRange(splitBreps, path);
+                    else
+                        finalBreps.Add(brep, path);
                 }
             }
 
@@ -566,6 +568,8 @@ namespace CyneDor
                             // Check for a floating-point match with a small tolerance
                             if (Math.Abs(allPoints[a].DistanceTo(allPoints[b]) - minDistance) <= Tol())
                             {
+                                // Two points that are each other's nearest give the line once.
+                                if (b < a && spliterCrv.PathExists(path) && spliterCrv.Branch(path).Any(c => c.PointAtStart.DistanceTo(allPoints[b]) < Tol() && c.PointAtEnd.DistanceTo(allPoints[a]) < Tol())) continue;
                                 // Create the line as a nurbs curve
                                 Curve linCrv = new Line(allPoints[a], allPoints[b]).ToNurbsCurve();
                                 

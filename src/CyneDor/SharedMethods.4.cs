@@ -15,9 +15,9 @@ namespace CyneDor
         #region 線切成216mm_self use
         /// <summary>
         /// Splits each branch's outline at corners turning 10 degrees or more, then sorts the
-        /// pieces into straight and curved trees on the same path.
+        /// pieces into curved and straight trees on the same path.
         /// </summary>
-        internal static (DataTree<Curve> IsLineCrv, DataTree<Curve> IsCrv) LineLookLikeCrv(DataTree<Brep> input)
+        internal static (DataTree<Curve> IsCrv, DataTree<Curve> IsLineCrv) LineLookLikeCrv(DataTree<Brep> input)
         {
             var outlines = BrepToLine(input);
 

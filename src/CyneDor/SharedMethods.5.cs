@@ -156,6 +156,10 @@ namespace CyneDor
                 coherent.AddRange(bB, p);
             }
 
+            // A wall_crv branch with no wall branch has nothing to meet, as in case one.
+            foreach (var p in wall_crv.Paths)
+                if (!wall.PathExists(p)) coherent.AddRange(wall_crv.Branch(p).Where(b => b != null), p);
+
             return (Uncoherent, coherent);
         }
 
@@ -402,7 +406,7 @@ namespace CyneDor
                             Point3d center = crv0.PointAtStart;
 
                             // 计算旋转角（绕Z轴）
-                            double angleToRotate = -Vector3d.VectorAngle(dir0, yAxis);
+                            double angleToRotate = Vector3d.VectorAngle(dir0, yAxis);
                             // 用叉积符号判断旋转方向
                             var cross = Vector3d.CrossProduct(dir0, yAxis);
                             // VectorAngle is unsigned, so the Z sign of the cross product picks

@@ -631,7 +631,7 @@ namespace CyneDor
         /// back into an outline. Each outline is then sorted: pieces containing a cutMid midpoint,
         /// pieces with four edges (passed to SquareLine), square-like pieces, and the rest.
         /// </summary>
-        internal static (DataTree<Curve> squareLines, DataTree<Curve> surface, DataTree<Curve> PATH, DataTree<Curve> unMatched) Splite_elsCrv(DataTree<Curve> elseCrv, DataTree<Curve> verticLine, DataTree<Curve> CutLines, DataTree<Curve> cutMid)
+        internal static (DataTree<Curve> squareLines, DataTree<Curve> squareLikeLines, DataTree<Curve> surface, DataTree<Curve> unMatched) Splite_elsCrv(DataTree<Curve> elseCrv, DataTree<Curve> verticLine, DataTree<Curve> CutLines, DataTree<Curve> cutMid)
         {
             DataTree<Curve> squarelins1 = new DataTree<Curve>();
             DataTree<Curve> surface = new DataTree<Curve>();

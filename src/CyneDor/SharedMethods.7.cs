@@ -730,10 +730,10 @@ namespace CyneDor
         internal static DataTree<Curve> CleanCrv(DataTree<Curve> input)
         {
             DataTree<Curve> renewal = new DataTree<Curve>();
-            // a equals cos of 179 degrees, which is about -0.99985; since the absolute dot product
-            // is never negative, every vertex whose neighbours have non-zero length passes this
-            // test.
-            double a = Math.Cos(RhinoMath.ToRadians(179));
+            // a is the size of cos 179 degrees, about 0.99985; a vertex is kept only where its two
+            // segments turn by more than about one degree, so straight-through vertices are
+            // dropped and corners stay.
+            double a = Math.Abs(Math.Cos(RhinoMath.ToRadians(179)));
 
             foreach (var path in input.Paths)
             {

@@ -337,7 +337,7 @@ namespace CyneDor
                 // given.
                 if (breps.Count < 2)
                 {
-                    mid.AddRange(breps, path);
+                    mid.AddRange(breps.Select(b => b.DuplicateBrep()), path);
                     continue;
                 }
 
@@ -375,8 +375,8 @@ namespace CyneDor
                 }
                 else
                 {
-                    // As a final fallback, keep the input breps
-                    mid.AddRange(breps, path);
+                    // As a final fallback, keep copies of the input breps
+                    mid.AddRange(breps.Select(b => b.DuplicateBrep()), path);
                 }
             }
 

@@ -38,13 +38,13 @@ namespace CyneDor
 					int i1 = iIndex == 0 ? iPolySize - 1 : iIndex - 1;
 					int i2 = iIndex == iPolySize - 1 ? 0 : iIndex + 1;
 					// 計算內角
-					var v1 = pt - poly[i1];
+					var v1 = poly[i1] - pt;
 					var v2 = poly[i2] - pt;
 					v1.Unitize();
 					v2.Unitize();
 
-					// VectorAngle returns 0 to 180 degrees between the incoming and outgoing edge
-					// directions, whichever way the polygon turns.
+					// VectorAngle returns 0 to 180 degrees between the two edges leaving the corner,
+					// whichever way the polygon turns.
 					double angle = Rhino.RhinoMath.ToDegrees(Vector3d.VectorAngle(v1, v2)); // 內角
 					double tol = 2.0; // 角度容許誤差
 

@@ -556,9 +556,9 @@ namespace CyneDor
                         {
                             var cut = new LineCurve(pt, cand);
 
-                            //validate against the first brep of this branch
+                            //validate against the breps of this branch: the cut must lie inside one of them
                             if (IsCrvIntersect(start.pl, cut, concaveIndex, start.count) &&
-                                Srf.PathExists(path) && !IsCrvOutside(Srf.Branch(path)[0], cut))
+                                Srf.PathExists(path) && Srf.Branch(path).Any(b => !IsCrvOutside(b, cut)))
                             {
                                 result.Add((concaveIndex, cut), path);
                                 acceptedCut = cut;

@@ -33,9 +33,8 @@ namespace solvidex
             {
                 var terrainScaledJoined = SharedMethods.JoinSurface(terrainScaled);
                 progress?.Report(35);
-                // The building thickness, not the terrain thickness, is passed here; the result
-                // feeds the contour slicing below.
-                var contourBrep = SharedMethods.OutLoft(terrainScaledJoined, envBox, buildings_material_thickness);
+                // The result feeds the contour slicing below.
+                var contourBrep = SharedMethods.OutLoft(terrainScaledJoined, envBox, terrain_material_thickness);
                 progress?.Report(40);
                 // Each progress callback maps a sub-step's 0–100 onto its own slice of the overall
                 // bar, e.g. pct 50 here reports 40 + 50*6/100 = 43. The integer arithmetic
@@ -172,8 +171,7 @@ namespace solvidex
                     cutLines_obtuse_perpendicular.MergeTree(cutLines_obtuse_base_building);
                     cutLines_obtuse_perpendicular.MergeTree(cutLines_obtuse_base_ladder);
                     var cut_widen_lines_of_ladder_when_concave_narrow = SharedMethods.CutLines_acute(cutLines_ladder, outFaceCrvs, breps_of_outFaceCrvs, pt_ladder, cutLines_perpendicular).Item2;
-                    // pt_ladder is passed here, not pt_roof.
-                    var cut_widen_lines_of_roof_when_concave_narrow = SharedMethods.CutLines_obtuse(cutLines_roof, outFaceCrvs, breps_of_outFaceCrvs, pt_ladder, cutLines_obtuse_perpendicular).Item2;
+                    var cut_widen_lines_of_roof_when_concave_narrow = SharedMethods.CutLines_obtuse(cutLines_roof, outFaceCrvs, breps_of_outFaceCrvs, pt_roof, cutLines_obtuse_perpendicular).Item2;
                     var cutCurves = SharedMethods.CleanRightCut(pt_building, cut_right_lines_when_concave_narrow, cut_widen_lines_of_ladder_when_concave_narrow, cut_widen_lines_of_roof_when_concave_narrow);
                     var cutCurves_read_to_throw_into_flatten = new DataTree<Curve>();
                     cutCurves_read_to_throw_into_flatten.MergeTree(cutCurves);
