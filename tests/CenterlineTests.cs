@@ -13,7 +13,7 @@ namespace solvidex.Tests
     public class CenterlineTests
     {
         // A closed polyline through the given x, y pairs.
-        private static Curve Poly(params double[] xy)
+        internal static Curve Poly(params double[] xy)
         {
             var pts = new List<Point3d>();
             for (int i = 0; i < xy.Length; i += 2)
@@ -23,7 +23,7 @@ namespace solvidex.Tests
             return new PolylineCurve(pts);
         }
 
-        private static Curve Line(double x0, double y0, double x1, double y1) =>
+        internal static Curve Line(double x0, double y0, double x1, double y1) =>
             new LineCurve(new Point3d(x0, y0, 0), new Point3d(x1, y1, 0));
 
         // One curve per branch {0}, {1}, ..., as the command builds its input.
@@ -36,17 +36,17 @@ namespace solvidex.Tests
         }
 
         // All items in branch {0}.
-        private static DataTree<T> One<T>(params T[] items)
+        internal static DataTree<T> One<T>(params T[] items)
         {
             var tree = new DataTree<T>();
             tree.AddRange(items, new GH_Path(0));
             return tree;
         }
 
-        private static Brep Region(params Curve[] loops) => Brep.CreatePlanarBreps(loops, S.Tol()).Single();
+        internal static Brep Region(params Curve[] loops) => Brep.CreatePlanarBreps(loops, S.Tol()).Single();
 
         // The curves as "x0,y0-x1,y1" from end to end, each with its ends in ascending order.
-        private static string[] Ends(IEnumerable<Curve> curves) => curves
+        internal static string[] Ends(IEnumerable<Curve> curves) => curves
             .Select(c => new[] { c.PointAtStart, c.PointAtEnd }.OrderBy(p => p.X).ThenBy(p => p.Y)
                 .Select(p => $"{p.X:0.###},{p.Y:0.###}").ToArray())
             .Select(e => e[0] + "-" + e[1]).OrderBy(s => s).ToArray();
@@ -188,7 +188,8 @@ namespace solvidex.Tests
             Assert.Equal(new[] { a, c }, S.DelDupCrv(One(a, Line(100, 0, 0, 0), Line(0, 0, 100, 0), c)).AllData());
         }
 
-        // Collinear pieces are joined into one line and their joints dropped; a corner stays apart.
+        // Collinear pieces are joined into one line and their joints dropped; a corner stays apart,
+        // also inside one polyline.
         [Fact]
         public void FinalLineJoinsCollinearPiecesAndCleanCrvDropsTheJoints()
         {
@@ -196,6 +197,8 @@ namespace solvidex.Tests
             Assert.Equal(new[] { "0,0-300,0", "100,0-100,50" }, Ends(joined.AllData()));
             var cleaned = S.CleanCrv(joined).AllData();
             Assert.All(cleaned, c => { c.TryGetPolyline(out var pl); Assert.Equal(2, pl.Count); });
+            S.CleanCrv(One<Curve>(new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(50, 0, 0), new Point3d(100, 0, 0), new Point3d(100, 50, 0) }))).AllData().Single().TryGetPolyline(out var corner);
+            Assert.Equal(new[] { new Point3d(0, 0, 0), new Point3d(100, 0, 0), new Point3d(100, 50, 0) }, corner);
         }
 
         [Fact]

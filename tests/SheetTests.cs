@@ -95,6 +95,27 @@ namespace solvidex.Tests
             Assert.Equal(ids.AllData(), labels.AllData().Select(t => t.PlainText));
         }
 
+        // Flat parts alone are nested too, with no vertical tree at all.
+        [Fact]
+        public void NestBrepsWithoutVerticalParts()
+        {
+            var (_, _, _, engrave, ids) = NestBreps(null, Tree((0, Flat(0, 0, 100, 100))), 400, 300, Flat(0, 0, 10, 10).GetBoundingBox(true));
+            Assert.Equal(new[] { "0-0" }, ids.AllData());
+            Assert.Single(engrave.AllData());
+        }
+
+        // Terrain pieces are tiled by the sheet less 40; a sheet of 40 or less makes no cut and
+        // the piece is passed on whole.
+        [Fact]
+        public void SpliteUntilSizeInWithASmallSheet()
+        {
+            var piece = Flat(0, 0, 500, 500);
+            var run = System.Threading.Tasks.Task.Run(() => SpliteUntilSizeIn(Tree((0, piece)), 30, 30));
+            Assert.True(run.Wait(System.TimeSpan.FromSeconds(20)));
+            Assert.Equal(new[] { piece }, run.Result.AllData());
+            Assert.Equal(new[] { new GH_Path(0, 0) }, run.Result.Paths);
+        }
+
         // One label per sheet, above it by its height plus 10, under the sheet's path and index.
         [Fact]
         public void SheetLabels()
