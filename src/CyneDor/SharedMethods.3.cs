@@ -608,10 +608,9 @@ namespace CyneDor
                                 }
 
                                 // A line is kept only if it crosses no outline curve away from its
-                                // own ends and IsCrvOutside is false for the first brep of the srf
-                                // branch at this path. So srf needs that path with at least one
-                                // brep.
-                                if (!isContained  && !IsCrvOutside(srf.Branch(path)[0], linCrv))
+                                // own ends and IsCrvOutside is false for a brep of the srf branch
+                                // at this path. So srf needs that path.
+                                if (!isContained  && srf.Branch(path).Any(b => !IsCrvOutside(b, linCrv)))
                                     spliterCrv.Add(linCrv, path);
                             }
                         }
