@@ -73,7 +73,7 @@ namespace solvidex
             // accept null trees.
             DataTree<Curve> material_borderCrv_bld = null;
             DataTree<TextEntity> panelName_bld = null;
-            DataTree<TextEntity> lasercut_date = null;
+            DataTree<TextEntity> sheetLabels_bld = null;
             // Building sheets are shifted along +Y by the terrain sheet width plus 100 so they sit
             // beyond the terrain sheets and the two sets never overlap in the drawing. For
             // example, a 600-wide terrain sheet puts building sheets 700 up.
@@ -91,7 +91,7 @@ namespace solvidex
                     progress?.Report(65);
                     building_extrude = SharedMethods.ExtrudeZ(contourCurves, buildings_material_thickness, false);
 
-                    (var lasercut_buildingMaterialUsage_unbaked, var material_borderCrv_bld_unbaked, var panelName_bld_unbaked, var building_tst, _) = SharedMethods.NestBreps(SharedMethods.OffsetFlatBreps(SharedMethods.FlattenBreps(contourCurves), laser_tolerance), null, buildings_material_length, buildings_material_width, envBox);
+                    (var lasercut_buildingMaterialUsage_unbaked, var material_borderCrv_bld_unbaked, var panelName_bld_unbaked, _, _) = SharedMethods.NestBreps(SharedMethods.OffsetFlatBreps(SharedMethods.FlattenBreps(contourCurves), laser_tolerance), null, buildings_material_length, buildings_material_width, envBox);
                     // Nesting places sheets from the same origin as terrain nesting, so pieces,
                     // borders and names must all get the same rectangle_gap shift to keep each
                     // label on its own sheet.
@@ -100,32 +100,32 @@ namespace solvidex
                     panelName_bld = SharedMethods.MoveObject(panelName_bld_unbaked, "y", rectangle_gap);
                     // Labels are built from the already-shifted borders, so they need no further
                     // move.
-                    lasercut_date = SharedMethods.CreateSheetLabels(material_borderCrv_bld, "Buildings", 50);
+                    sheetLabels_bld = SharedMethods.CreateSheetLabels(material_borderCrv_bld, "Buildings", 50);
                     progress?.Report(69);
                 }
                 else if (mode == "folding")
                 {
                     (var acuteBrep, var obtuseBrep) = SharedMethods.OffsetThickness(buildingsScaled, buildings_material_thickness);
                     progress?.Report(64);
-                    var extrudedAcuteBrep_down = SharedMethods.ExtrudeZ(obtuseBrep, buildings_material_thickness, true);
+                    var extrudedObtuseBrep_down = SharedMethods.ExtrudeZ(obtuseBrep, buildings_material_thickness, true);
                     // The folded base slabs are dropped 500 model units (times scale) below the
                     // buildings so the preview of the base does not overlap the extruded walls.
-                    var extrudedAcuteBrep_down_translated = SharedMethods.MoveObject(extrudedAcuteBrep_down, "z", -500 * scale);
+                    var extrudedObtuseBrep_down_translated = SharedMethods.MoveObject(extrudedObtuseBrep_down, "z", -500 * scale);
                     var heightOfOriginalBuilding = SharedMethods.BoundingBoxHeight(buildingBoundingBoxList);
                     var extrudedAcuteBrep = SharedMethods.ExtrudeHeight(acuteBrep, heightOfOriginalBuilding, true);
-                    building_extrude.MergeTree(extrudedAcuteBrep_down_translated);
+                    building_extrude.MergeTree(extrudedObtuseBrep_down_translated);
                     building_extrude.MergeTree(extrudedAcuteBrep);
                     var obtuseLines = SharedMethods.BrepToLine(obtuseBrep);
                     // Vertex indices of the obtuse outlines are used later to place engravings on
                     // the nested wall pieces.
-                    var creatureOrWildHornedMonsterOrBuildingVertexIndexList = SharedMethods.ExtractVertex(obtuseLines);
-                    (var mnop, var intersectionPlanes, var maybeDoors) = SharedMethods.BuildWallRects(obtuseLines, heightOfOriginalBuilding);
+                    var vertexBreaks = SharedMethods.ExtractVertex(obtuseLines);
+                    (var wallRects, var intersectionPlanes, var wallLengths) = SharedMethods.BuildWallRects(obtuseLines, heightOfOriginalBuilding);
                     var flattenObtuseBreps = SharedMethods.FlattenBreps(obtuseBrep);
-                    (var lasercut_buildingMaterialUsage_unbaked, var material_borderCrv_bld_unbaked, var panelName_bld_unbaked, var obtuseNestedPolylines, var planesOnTheNestedPolylines) = SharedMethods.NestBuilding(mnop, intersectionPlanes, flattenObtuseBreps, buildings_material_length, buildings_material_width, envBox);
+                    (var lasercut_buildingMaterialUsage_unbaked, var material_borderCrv_bld_unbaked, var panelName_bld_unbaked, var obtuseNestedPolylines, var planesOnTheNestedPolylines) = SharedMethods.NestBuilding(wallRects, intersectionPlanes, flattenObtuseBreps, buildings_material_length, buildings_material_width, envBox);
                     progress?.Report(66);
                     var laserOffsettedWallFullpieces = SharedMethods.OffsetFlatBreps(obtuseNestedPolylines, laser_tolerance);
                     var translatedLaserOffsettedWallFullpieces = SharedMethods.MoveObject(laserOffsettedWallFullpieces, "y", rectangle_gap);
-                    (var curvesToDrawOnWall, var validWallFullpiecesWithDoorOpenings) = SharedMethods.BuildWallEngraveAndCut(planesOnTheNestedPolylines, maybeDoors, creatureOrWildHornedMonsterOrBuildingVertexIndexList, heightOfOriginalBuilding, laser_tolerance);
+                    (var curvesToDrawOnWall, var validWallFullpiecesWithDoorOpenings) = SharedMethods.BuildWallEngraveAndCut(planesOnTheNestedPolylines, wallLengths, vertexBreaks, heightOfOriginalBuilding, laser_tolerance);
                     progress?.Report(69);
                     var translatedValidWallFullpiecesWithDoorOpenings = SharedMethods.MoveObject(validWallFullpiecesWithDoorOpenings, "y", rectangle_gap);
                     // Both wall variants are merged into the cut set; they are shifted by the same
@@ -134,7 +134,7 @@ namespace solvidex
                     lasercut_buildingMaterialUsage.MergeTree(translatedLaserOffsettedWallFullpieces);
                     material_borderCrv_bld = SharedMethods.MoveObject(material_borderCrv_bld_unbaked, "y", rectangle_gap);
                     panelName_bld = SharedMethods.MoveObject(panelName_bld_unbaked, "y", rectangle_gap);
-                    lasercut_date = SharedMethods.CreateSheetLabels(material_borderCrv_bld, "Buildings", 50);
+                    sheetLabels_bld = SharedMethods.CreateSheetLabels(material_borderCrv_bld, "Buildings", 50);
                     engrave_buildings = SharedMethods.MoveObject(curvesToDrawOnWall, "y", rectangle_gap);
                 }
                 else if (mode == "assembly")
@@ -143,10 +143,9 @@ namespace solvidex
                     progress?.Report(64);
                     // In assembly the acute brep is used as it is; only its heights are taken from
                     // the per-building bounding boxes below.
-                    var extrudedAcuteBrep = acuteBrep;
-                    var extrudedAcuteBrep_down = SharedMethods.MoveObject(SharedMethods.ExtrudeZ(obtuseBrep, buildings_material_thickness, true), "z", -500 * scale);
-                    var extrudedObtuseBrep = SharedMethods.ExtrudeByHeight(extrudedAcuteBrep, buildingBoundingBoxList);
-                    var outFaceCrvs = SharedMethods.BrepOutline(extrudedObtuseBrep, false);
+                    var extrudedObtuseBrep_down = SharedMethods.MoveObject(SharedMethods.ExtrudeZ(obtuseBrep, buildings_material_thickness, true), "z", -500 * scale);
+                    var extrudedAcuteBrep = SharedMethods.ExtrudeByHeight(acuteBrep, buildingBoundingBoxList);
+                    var outFaceCrvs = SharedMethods.BrepOutline(extrudedAcuteBrep, false);
                     var breps_of_outFaceCrvs = SharedMethods.LineToBrep(outFaceCrvs);
                     (var outFaceCrvs_base_building, var outFaceCrvs_base_ladder, var outFaceCrvs_base_roof) = SharedMethods.SeperateCrv(outFaceCrvs);
                     var concave_pts = new DataTree<Point3d>();
@@ -186,25 +185,25 @@ namespace solvidex
                     var replace_dump_crv = SharedMethods.ReplaceDumpCrv(dump_cut_rls, cut_else_crv);
                     var dump_cutCurves = SharedMethods.FinalCut_beforeSquare(cutCurves_to_throw_into_flatten, replace_dump_crv, index_record_crvs);
                     var out_cutCurves = SharedMethods.ReplaceSquareCut(dump_cutCurves, breps_of_outFaceCrvs, buildings_material_thickness);
-                    var merge_clean_crvs_for_test = new DataTree<Curve>();
-                    merge_clean_crvs_for_test.MergeTree(dump_cutCurves);
-                    merge_clean_crvs_for_test.MergeTree(out_cutCurves);
+                    var merged_cutCurves = new DataTree<Curve>();
+                    merged_cutCurves.MergeTree(dump_cutCurves);
+                    merged_cutCurves.MergeTree(out_cutCurves);
                     // Curves that fail the check against the face breps are collected so the
                     // flatten step can leave them uncut.
-                    var unCutCrv = SharedMethods.UnvalidCrv(merge_clean_crvs_for_test, breps_of_outFaceCrvs, buildings_material_thickness);
+                    var unCutCrv = SharedMethods.UnvalidCrv(merged_cutCurves, breps_of_outFaceCrvs, buildings_material_thickness);
                     progress?.Report(68);
-                    (_, _, var result_flattenWallBreps) = SharedMethods.Cut_flattenWall(extrudedObtuseBrep, merge_clean_crvs_for_test, unCutCrv);
+                    (_, _, var result_flattenWallBreps) = SharedMethods.Cut_flattenWall(extrudedAcuteBrep, merged_cutCurves, unCutCrv);
                     // Only the widened copies are nested for cutting; the extruded versions below
                     // are only for the 3D preview.
                     var out_breps_wide_copy = SharedMethods.WideSrf(SharedMethods.ClosedOpenBrep(SharedMethods.CapBrep(result_flattenWallBreps)), buildings_material_thickness).Item2;
                     var out_flattenWallBreps_add_width = SharedMethods.ExtrudeWideSrf_wall(out_breps_wide_copy, buildings_material_thickness);
-                    building_extrude.MergeTree(extrudedAcuteBrep_down);
+                    building_extrude.MergeTree(extrudedObtuseBrep_down);
                     building_extrude.MergeTree(out_flattenWallBreps_add_width);
                     (var lasercut_buildingMaterialUsage_unbaked, var material_borderCrv_bld_unbaked, var panelName_bld_unbaked, _, _) = SharedMethods.NestBreps(SharedMethods.OffsetFlatBreps(SharedMethods.FlattenBreps(out_breps_wide_copy), laser_tolerance), null, buildings_material_length, buildings_material_width, envBox);
                     lasercut_buildingMaterialUsage = SharedMethods.MoveObject(lasercut_buildingMaterialUsage_unbaked, "y", rectangle_gap);
                     material_borderCrv_bld = SharedMethods.MoveObject(material_borderCrv_bld_unbaked, "y", rectangle_gap);
                     panelName_bld = SharedMethods.MoveObject(panelName_bld_unbaked, "y", rectangle_gap);
-                    lasercut_date = SharedMethods.CreateSheetLabels(material_borderCrv_bld, "Buildings", 50);
+                    sheetLabels_bld = SharedMethods.CreateSheetLabels(material_borderCrv_bld, "Buildings", 50);
                     progress?.Report(69);
                 }
             }
@@ -213,8 +212,8 @@ namespace solvidex
             var lasercutTerrain = new DataTree<Brep>();
             var material_borderCrv_ter = new DataTree<Curve>();
             var panelName_ter = new DataTree<TextEntity>();
-            var terrain_tst = new DataTree<string>();
-            var lasercut_date_ter = new DataTree<TextEntity>();
+            var terrain_brep_and_path = new DataTree<string>();
+            var sheetLabels_ter = new DataTree<TextEntity>();
             var engrave_final = new DataTree<Curve>();
             if (hasTerrain)
             {
@@ -226,21 +225,21 @@ namespace solvidex
                 lasercutTerrain = nested_terrain_result.Item1;
                 material_borderCrv_ter = nested_terrain_result.Item2;
                 panelName_ter = nested_terrain_result.Item3;
-                terrain_tst = nested_terrain_result.Item5;
-                lasercut_date_ter = SharedMethods.CreateSheetLabels(material_borderCrv_ter, "Terrain", 50);
+                terrain_brep_and_path = nested_terrain_result.Item5;
+                sheetLabels_ter = SharedMethods.CreateSheetLabels(material_borderCrv_ter, "Terrain", 50);
                 progress?.Report(78);
                 var combinedEngrave = new DataTree<Curve>();
                 combinedEngrave.MergeTree(engrave_terrain);
                 combinedEngrave.MergeTree(engrave_projectedBuildings);
                 // Engravings are mapped from each piece's pre-nesting position onto its nested
                 // sheet position, using the ids returned by nesting (Item5).
-                engrave_final = SharedMethods.Finalwall_bottom_terrain(lasercut_terrainMaterialUsage, lasercutTerrain, terrain_tst, combinedEngrave);
+                engrave_final = SharedMethods.Finalwall_bottom_terrain(lasercut_terrainMaterialUsage, lasercutTerrain, terrain_brep_and_path, combinedEngrave);
             }
             progress?.Report(82);
 
             // Vertical labels come from the 3D building extrusions, so they appear even when no
             // sheet pieces exist.
-            var vertical_lasercut_date = SharedMethods.CreateVerticalLabels(building_extrude);
+            var verticalLabels = SharedMethods.CreateVerticalLabels(building_extrude);
             var objectBreps = new DataTree<Brep>();
             objectBreps.MergeTree(lasercutTerrain);
             objectBreps.MergeTree(lasercut_buildingMaterialUsage);
@@ -249,10 +248,10 @@ namespace solvidex
             material_rectangle.MergeTree(material_borderCrv_bld);
             var labels = new DataTree<TextEntity>();
             labels.MergeTree(panelName_ter);
-            labels.MergeTree(lasercut_date_ter);
+            labels.MergeTree(sheetLabels_ter);
             labels.MergeTree(panelName_bld);
-            labels.MergeTree(lasercut_date);
-            labels.MergeTree(vertical_lasercut_date);
+            labels.MergeTree(sheetLabels_bld);
+            labels.MergeTree(verticalLabels);
             progress?.Report(85);
 
             (var object_outterCrv, var object_innerCrv) = SharedMethods.Sort_InOrOut(objectBreps);
