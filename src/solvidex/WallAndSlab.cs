@@ -76,9 +76,9 @@ namespace solvidex
             // stays in the scaled space. ResetDocUnits at the end of the UI callback is the
             // counterpart of this read.
             double docUnits = ReadDocUnits();
-            var (wall_1_Move, wall_2_Move, wall_3_Move, wall_4_Move, wall_5_Move,
-                window_Move, slab_1_Move, slab_2_Move, slab_3_Move,
-                roofMove, stairMove, globalBoundingbox,
+            var (scaledWall1, scaledWall2, scaledWall3, scaledWall4, scaledWall5,
+                scaledWindow, scaledSlab1, scaledSlab2, scaledSlab3,
+                scaledRoof, scaledStair, globalBoundingbox,
                 boundingbox_wall_1, boundingbox_wall_2, boundingbox_wall_3,
                 boundingbox_wall_4, boundingbox_wall_5, boundingbox_window) =
                 ScaleAndMove(wall_1_Tree, wall_2_Tree, wall_3_Tree, wall_4_Tree, wall_5_Tree,
@@ -91,15 +91,6 @@ namespace solvidex
             _boundingbox_wall_3 = boundingbox_wall_3; _boundingbox_wall_4 = boundingbox_wall_4;
             _boundingbox_wall_5 = boundingbox_wall_5; _boundingbox_window = boundingbox_window;
             _globalBoundingbox = globalBoundingbox;
-            
-            var scaledWall1 = wall_1_Move; var scaledWall2 = wall_2_Move;
-            var scaledWall3 = wall_3_Move; var scaledWall4 = wall_4_Move;
-            var scaledWall5 = wall_5_Move;
-            var scaledWindow = window_Move;
-            var scaledSlab1 = slab_1_Move; var scaledSlab2 = slab_2_Move;
-            var scaledSlab3 = slab_3_Move;
-            var scaledRoof = roofMove;
-            var scaledStair = stairMove;
 
             // Cancellation is only checked between groups, so a group that has started always
             // finishes first. Returning here skips the UI callback, so nothing partial is baked.
@@ -190,13 +181,13 @@ namespace solvidex
                         curve_distance, _boundingbox_wall_3,
                         pct => progress?.Report(55 + pct * 4 / 100));
 
-                var wall_3_extrude_drew_1 = OffsetFlatBreps(finalBreps_wall_3, laser_tolerance);
-                var wall_3_extrude_drew_2 = OffsetFlatBreps(extrude_2_wall_3, laser_tolerance);
+                var offsetBreps_wall_3 = OffsetFlatBreps(finalBreps_wall_3, laser_tolerance);
+                var wall_3_extrude_drew = OffsetFlatBreps(extrude_2_wall_3, laser_tolerance);
                 // The constant rises by 100 for each earlier slot, whether or not that group
                 // exists, so there is always at least 100 between stacks. For example, wall 1 at
                 // 600 and wall 2 at 400 give 600 + 400 + 200 = 1200.
                 double gap = (hasWall1 ? wall_1_material_width : 0) + (hasWall2 ? wall_2_material_width : 0) + 200;
-                var nest = NestBreps(wall_3_extrude_drew_1, wall_3_extrude_drew_2, wall_3_material_length, wall_3_material_width, _globalBoundingbox);
+                var nest = NestBreps(offsetBreps_wall_3, wall_3_extrude_drew, wall_3_material_length, wall_3_material_width, _globalBoundingbox);
                 wall_3_nested = MoveObject(nest.Item1, "y", gap);
                 wall_3_extrude_nested = MoveObject(nest.Item4, "y", gap);
                 sheetCrv_1c = MoveObject(nest.Item2, "y", gap);
@@ -221,11 +212,11 @@ namespace solvidex
                         curve_distance, _boundingbox_wall_4,
                         pct => progress?.Report(60 + pct * 4 / 100));
 
-                var wall_4_extrude_drew_1 = OffsetFlatBreps(finalBreps_wall_4, laser_tolerance);
-                var wall_4_extrude_drew_2 = OffsetFlatBreps(extrude_2_wall_4, laser_tolerance);
+                var offsetBreps_wall_4 = OffsetFlatBreps(finalBreps_wall_4, laser_tolerance);
+                var wall_4_extrude_drew = OffsetFlatBreps(extrude_2_wall_4, laser_tolerance);
                 // Same pattern as above: the widths of the walls present below, plus 300.
                 double gap = (hasWall1 ? wall_1_material_width : 0) + (hasWall2 ? wall_2_material_width : 0) + (hasWall3 ? wall_3_material_width : 0) + 300;
-                var nest = NestBreps(wall_4_extrude_drew_1, wall_4_extrude_drew_2, wall_4_material_length, wall_4_material_width, _globalBoundingbox);
+                var nest = NestBreps(offsetBreps_wall_4, wall_4_extrude_drew, wall_4_material_length, wall_4_material_width, _globalBoundingbox);
                 wall_4_nested = MoveObject(nest.Item1, "y", gap);
                 wall_4_extrude_nested = MoveObject(nest.Item4, "y", gap);
                 sheetCrv_1d = MoveObject(nest.Item2, "y", gap);
@@ -250,11 +241,11 @@ namespace solvidex
                         curve_distance, _boundingbox_wall_5,
                         pct => progress?.Report(65 + pct * 4 / 100));
 
-                var wall_5_extrude_drew_1 = OffsetFlatBreps(finalBreps_wall_5, laser_tolerance);
-                var wall_5_extrude_drew_2 = OffsetFlatBreps(extrude_2_wall_5, laser_tolerance);
+                var offsetBreps_wall_5 = OffsetFlatBreps(finalBreps_wall_5, laser_tolerance);
+                var wall_5_extrude_drew = OffsetFlatBreps(extrude_2_wall_5, laser_tolerance);
                 // Same pattern: the widths of walls 1 to 4 that are present, plus 400.
                 double gap = (hasWall1 ? wall_1_material_width : 0) + (hasWall2 ? wall_2_material_width : 0) + (hasWall3 ? wall_3_material_width : 0) + (hasWall4 ? wall_4_material_width : 0) + 400;
-                var nest = NestBreps(wall_5_extrude_drew_1, wall_5_extrude_drew_2, wall_5_material_length, wall_5_material_width, _globalBoundingbox);
+                var nest = NestBreps(offsetBreps_wall_5, wall_5_extrude_drew, wall_5_material_length, wall_5_material_width, _globalBoundingbox);
                 wall_5_nested = MoveObject(nest.Item1, "y", gap);
                 wall_5_extrude_nested = MoveObject(nest.Item4, "y", gap);
                 sheetCrv_1e = MoveObject(nest.Item2, "y", gap);
@@ -279,11 +270,11 @@ namespace solvidex
                         curve_distance, _boundingbox_window,
                         pct => progress?.Report(70 + pct * 4 / 100));
 
-                var window_extrude_drew_1 = OffsetFlatBreps(finalBreps_window, laser_tolerance);
-                var window_extrude_drew_2 = OffsetFlatBreps(extrude_2_window, laser_tolerance);
+                var offsetBreps_window = OffsetFlatBreps(finalBreps_window, laser_tolerance);
+                var window_extrude_drew = OffsetFlatBreps(extrude_2_window, laser_tolerance);
                 // The window stacks above all five walls, with a base of 500.
                 double gap = (hasWall1 ? wall_1_material_width : 0) + (hasWall2 ? wall_2_material_width : 0) + (hasWall3 ? wall_3_material_width : 0) + (hasWall4 ? wall_4_material_width : 0) + (hasWall5 ? wall_5_material_width : 0) + 500;
-                var nest = NestBreps(window_extrude_drew_1, window_extrude_drew_2, window_material_length, window_material_width, _globalBoundingbox);
+                var nest = NestBreps(offsetBreps_window, window_extrude_drew, window_material_length, window_material_width, _globalBoundingbox);
                 window_nested = MoveObject(nest.Item1, "y", gap);
                 window_extrude_nested = MoveObject(nest.Item4, "y", gap);
                 sheetCrv_1f = MoveObject(nest.Item2, "y", gap);
@@ -301,7 +292,7 @@ namespace solvidex
             double wall_width = (hasWall1 ? wall_1_material_width : 0) + (hasWall2 ? wall_2_material_width : 0) + (hasWall3 ? wall_3_material_width : 0) + (hasWall4 ? wall_4_material_width : 0) + (hasWall5 ? wall_5_material_width : 0) + (hasWindow ? window_material_width : 0);
 
             Grasshopper.DataTree<Rhino.Geometry.Brep> slab_1_extrude = new();
-            Grasshopper.DataTree<Rhino.Geometry.Brep> extrude_1_slab_1 = null, slab_1_final_uped = null;
+            Grasshopper.DataTree<Rhino.Geometry.Brep> extrude_1_slab_1 = null, slab_1_final_offset = null;
             Grasshopper.DataTree<Rhino.Geometry.Curve> sheetCrv_1g = null;
             Grasshopper.DataTree<TextEntity> sheetText_1g = null, sheetText_2g = null;
             // Engrave curves from slab 1, slab 2, slab 3 and the stair are all merged into this
@@ -330,11 +321,11 @@ namespace solvidex
                 finalwall_bottom_final.MergeTree(Finalwall_bottom_final(extrude_1_slab_1, slab_1_final, sheetText_1g, wallBottom));
                 // For slabs, the tolerance offset runs after nesting and moving, unlike walls. The
                 // pieces are therefore placed using their un-offset outlines.
-                slab_1_final_uped = OffsetFlatBreps(slab_1_final, laser_tolerance);
+                slab_1_final_offset = OffsetFlatBreps(slab_1_final, laser_tolerance);
             }
 
             Grasshopper.DataTree<Rhino.Geometry.Brep> slab_2_extrude = new();
-            Grasshopper.DataTree<Rhino.Geometry.Brep> extrude_1_slab_2 = null, slab_2_final_uped = null;
+            Grasshopper.DataTree<Rhino.Geometry.Brep> extrude_1_slab_2 = null, slab_2_final_offset = null;
             Grasshopper.DataTree<Rhino.Geometry.Curve> sheetCrv_1h = null;
             Grasshopper.DataTree<TextEntity> sheetText_1h = null, sheetText_2h = null;
             if (hasSlab2)
@@ -353,11 +344,11 @@ namespace solvidex
                 sheetText_1h = MoveObject(nest.Item3, "y", gap);
                 sheetText_2h = CreateSheetLabels(sheetCrv_1h, name_slab_2, 50);
                 finalwall_bottom_final.MergeTree(Finalwall_bottom_final(extrude_1_slab_2, slab_2_final, sheetText_1h, wallBottom));
-                slab_2_final_uped = OffsetFlatBreps(slab_2_final, laser_tolerance);
+                slab_2_final_offset = OffsetFlatBreps(slab_2_final, laser_tolerance);
             }
 
             Grasshopper.DataTree<Rhino.Geometry.Brep> slab_3_extrude = new();
-            Grasshopper.DataTree<Rhino.Geometry.Brep> extrude_1_slab_3 = null, slab_3_final_uped = null;
+            Grasshopper.DataTree<Rhino.Geometry.Brep> extrude_1_slab_3 = null, slab_3_final_offset = null;
             Grasshopper.DataTree<Rhino.Geometry.Curve> sheetCrv_1i = null;
             Grasshopper.DataTree<TextEntity> sheetText_1i = null, sheetText_2i = null;
             if (hasSlab3)
@@ -376,7 +367,7 @@ namespace solvidex
                 sheetText_1i = MoveObject(nest.Item3, "y", gap);
                 sheetText_2i = CreateSheetLabels(sheetCrv_1i, name_slab_3, 50);
                 finalwall_bottom_final.MergeTree(Finalwall_bottom_final(extrude_1_slab_3, slab_3_final, sheetText_1i, wallBottom));
-                slab_3_final_uped = OffsetFlatBreps(slab_3_final, laser_tolerance);
+                slab_3_final_offset = OffsetFlatBreps(slab_3_final, laser_tolerance);
             }
 
             if (token.IsCancellationRequested)
@@ -385,7 +376,7 @@ namespace solvidex
             progress?.Report(78);
 
             Grasshopper.DataTree<Rhino.Geometry.Brep> roofs_extrude = new();
-            Grasshopper.DataTree<Rhino.Geometry.Brep> rof_offset = null, roof_1_extrude_uped = null;
+            Grasshopper.DataTree<Rhino.Geometry.Brep> roof_offset = null, roof_1_extrude_offset = null;
             Grasshopper.DataTree<Rhino.Geometry.Curve> sheetCrv_roof = null;
             Grasshopper.DataTree<TextEntity> sheetText_roof = null, sheetText_roof_2 = null;
             if (hasRoof)
@@ -404,18 +395,18 @@ namespace solvidex
                 // The roof pieces are offset by the roof material thickness before they are
                 // extruded and flattened. The 3D preview and the cut pieces both come from this
                 // offset set.
-                rof_offset = Vector_Z_transform(LowerBranch(OffsetLineBySrfAngle(top_surface, roof_material_thickness).Item4));
-                roofs_extrude = ExtrudeSrf(rof_offset, roof_material_thickness);
+                roof_offset = Vector_Z_transform(LowerBranch(OffsetLineBySrfAngle(top_surface, roof_material_thickness).Item4));
+                roofs_extrude = ExtrudeSrf(roof_offset, roof_material_thickness);
 
-                var finalBreps_roof = FlattenBreps(rof_offset);
+                var finalBreps_roof = FlattenBreps(roof_offset);
                 // The roof sheets go above every wall, window and slab row, with a base of 900.
-                double toleranceGapRoof = (hasWall1 ? wall_1_material_width : 0) + (hasWall2 ? wall_2_material_width : 0) + (hasWall3 ? wall_3_material_width : 0) + (hasWall4 ? wall_4_material_width : 0) + (hasWall5 ? wall_5_material_width : 0) + (hasWindow ? window_material_width : 0) + (hasSlab1 ? slab_1_material_width : 0) + (hasSlab2 ? slab_2_material_width : 0) + (hasSlab3 ? slab_3_material_width : 0) + 900;
+                double gap = (hasWall1 ? wall_1_material_width : 0) + (hasWall2 ? wall_2_material_width : 0) + (hasWall3 ? wall_3_material_width : 0) + (hasWall4 ? wall_4_material_width : 0) + (hasWall5 ? wall_5_material_width : 0) + (hasWindow ? window_material_width : 0) + (hasSlab1 ? slab_1_material_width : 0) + (hasSlab2 ? slab_2_material_width : 0) + (hasSlab3 ? slab_3_material_width : 0) + 900;
                 var nest = NestBreps(finalBreps_roof, null, roof_material_length, roof_material_width, _globalBoundingbox);
-                var roofs_final = MoveObject(nest.Item1, "y", toleranceGapRoof);
-                sheetCrv_roof = MoveObject(nest.Item2, "y", toleranceGapRoof);
-                sheetText_roof = MoveObject(nest.Item3, "y", toleranceGapRoof);
+                var roofs_final = MoveObject(nest.Item1, "y", gap);
+                sheetCrv_roof = MoveObject(nest.Item2, "y", gap);
+                sheetText_roof = MoveObject(nest.Item3, "y", gap);
                 sheetText_roof_2 = CreateSheetLabels(sheetCrv_roof, name_roof, 50);
-                roof_1_extrude_uped = OffsetFlatBreps(roofs_final, laser_tolerance);
+                roof_1_extrude_offset = OffsetFlatBreps(roofs_final, laser_tolerance);
             }
 
             if (token.IsCancellationRequested)
@@ -424,7 +415,7 @@ namespace solvidex
             progress?.Report(80);
 
             Grasshopper.DataTree<Rhino.Geometry.Brep> stair_extrude = new();
-            Grasshopper.DataTree<Rhino.Geometry.Brep> extrude_1_stair = null, stair_final_uped = null;
+            Grasshopper.DataTree<Rhino.Geometry.Brep> extrude_1_stair = null, stair_final_offset = null;
             Grasshopper.DataTree<Rhino.Geometry.Curve> sheetCrv_stair = null;
             Grasshopper.DataTree<TextEntity> sheetText_stair = null, sheetText_stair_2 = null;
             if (hasStair)
@@ -446,7 +437,7 @@ namespace solvidex
                 // Stair engrave curves go into the same tree as the slab ones, so they are painted
                 // together.
                 finalwall_bottom_final.MergeTree(Finalwall_bottom_final(extrude_1_stair, stair_final, sheetText_stair, wallBottom));
-                stair_final_uped = OffsetFlatBreps(stair_final, laser_tolerance);
+                stair_final_offset = OffsetFlatBreps(stair_final, laser_tolerance);
             }
 
             // Vertical labels are made from the un-nested extrusions of every group, not from the
@@ -467,11 +458,11 @@ namespace solvidex
             if (extrude_1_slab_1 != null) labelBreps.MergeTree(extrude_1_slab_1);
             if (extrude_1_slab_2 != null) labelBreps.MergeTree(extrude_1_slab_2);
             if (extrude_1_slab_3 != null) labelBreps.MergeTree(extrude_1_slab_3);
-            labelBreps.MergeTree(rof_offset);
+            labelBreps.MergeTree(roof_offset);
             if (extrude_1_stair != null) labelBreps.MergeTree(extrude_1_stair);
             // These labels are merged into the sheet text tree, so they are painted on the Text
             // layer.
-            var label_1233 = CreateVerticalLabels(labelBreps);
+            var verticalLabels = CreateVerticalLabels(labelBreps);
 
             progress?.Report(85);
 
@@ -490,11 +481,11 @@ namespace solvidex
             objectBreps.MergeTree(wall_5_extrude_nested);
             objectBreps.MergeTree(window_nested);
             objectBreps.MergeTree(window_extrude_nested);
-            objectBreps.MergeTree(slab_1_final_uped);
-            objectBreps.MergeTree(slab_2_final_uped);
-            objectBreps.MergeTree(slab_3_final_uped);
-            objectBreps.MergeTree(roof_1_extrude_uped);
-            objectBreps.MergeTree(stair_final_uped);
+            objectBreps.MergeTree(slab_1_final_offset);
+            objectBreps.MergeTree(slab_2_final_offset);
+            objectBreps.MergeTree(slab_3_final_offset);
+            objectBreps.MergeTree(roof_1_extrude_offset);
+            objectBreps.MergeTree(stair_final_offset);
 
             var material_rectangle_crv = new Grasshopper.DataTree<Rhino.Geometry.Curve>();
             material_rectangle_crv.MergeTree(sheetCrv_1);
@@ -532,7 +523,7 @@ namespace solvidex
             material_text.MergeTree(sheetText_roof_2);
             material_text.MergeTree(sheetText_stair);
             material_text.MergeTree(sheetText_stair_2);
-            material_text.MergeTree(label_1233);
+            material_text.MergeTree(verticalLabels);
 
             // Each wall's preview combines the wall body with its first extrusion.
             var wall_1_show = new Grasshopper.DataTree<Rhino.Geometry.Brep>();
