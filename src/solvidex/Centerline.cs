@@ -38,13 +38,11 @@ namespace solvidex
             DataTree<Brep> supPanel_Crv = SharedMethods.UpperBranch(Surface0);
 
             DataTree<Curve> Crv = SharedMethods.BrepToLine(par_crv);
-            var (Line_temp, Crv_temp) = SharedMethods.LineLookLikeCrv(supPanel_Crv);
-            DataTree<Curve> Line = Line_temp;
-            DataTree<Curve> Supl_crv = Crv_temp;
+            var (Supl_crv, Line) = SharedMethods.LineLookLikeCrv(supPanel_Crv);
 
             // Only the second and fourth results are used; Line2 feeds the centerline and
             // ExtraLine is appended to the output at the end.
-            var (_, Line2, _, ExtraLine) = SharedMethods.CleanedCrv(supPanel_Crv, Line, Supl_crv);
+            var (_, Line2, _, ExtraLine) = SharedMethods.CleanedCrv(supPanel_Crv, Supl_crv, Line);
             DataTree<Curve> cl_temp = SharedMethods.MiddleCrv_centerline(Line2);
             DataTree<Curve> cl = SharedMethods.LowerBranch(cl_temp);
             // l0_1 = single crv
@@ -66,8 +64,8 @@ namespace solvidex
             list.MergeTree(segment_collided);
             list.MergeTree(elsecrv);
 
-            var middlepnt_temp = SharedMethods.Touched_line(segment_temp, collided_line, middlepnt, list, PLine);
-            DataTree<Curve> crv = middlepnt_temp.Item3;
+            var touched_line = SharedMethods.Touched_line(segment_temp, collided_line, middlepnt, list, PLine);
+            DataTree<Curve> crv = touched_line.Item3;
             DataTree<Curve> crv_all_temp = new DataTree<Curve>();
             crv_all_temp.MergeTree(crv);
             crv_all_temp.MergeTree(list);
@@ -79,14 +77,13 @@ namespace solvidex
             // and stops sooner once ConnectLine returns nothing.
             int c = 0;
 
-            DataTree<Curve> name_line_temp = new DataTree<Curve>();
-            name_line_temp.MergeTree(SharedMethods.LowerBranch(crv_all));
-            name_line_temp.MergeTree(SharedMethods.LowerBranch(pline_after));
+            DataTree<Curve> name_line = new DataTree<Curve>();
+            name_line.MergeTree(SharedMethods.LowerBranch(crv_all));
+            name_line.MergeTree(SharedMethods.LowerBranch(pline_after));
             // final1 is still empty here, so this merge adds no curves to name_line.
-            name_line_temp.MergeTree(SharedMethods.LowerBranch(final1));
-            name_line_temp.MergeTree(cl);
+            name_line.MergeTree(SharedMethods.LowerBranch(final1));
+            name_line.MergeTree(cl);
 
-            DataTree<Curve> name_line = name_line_temp;
             do
             {
                 DataTree<Curve> lines = SharedMethods.ConnectLine(curve, name_line, cl);

@@ -67,12 +67,12 @@ namespace solvidex
                 return Result.Nothing;
             }
 
-            var (clean, mintree) = Centerline.Run(closed);
+            var (cutLines, connectedLines) = Centerline.Run(closed);
 
             int count = 0;
             // The count covers both result trees and includes only curves the document accepted.
-            count += BakeCurves(doc, clean);
-            count += BakeCurves(doc, mintree);
+            count += BakeCurves(doc, cutLines);
+            count += BakeCurves(doc, connectedLines);
             doc.Views.Redraw();
 
             RhinoApp.WriteLine($"Centerline: {count} centerline(s) created.");
