@@ -38,7 +38,7 @@ namespace solvidex
             // Sign Out
             LaserFishAccount.SignOut();
             // The sign-out is written to the command line and also shown in a message box.
-            RhinoApp.WriteLine($"GarveVan: This device has been disconnected.");
+            RhinoApp.WriteLine("GarveVan: This device has been disconnected.");
             Ui.Info("You have been signed out.", "GarveVan");
             
             return Result.Success;

@@ -330,7 +330,7 @@ namespace solvidex
         protected static double? Num(TextBox tb)
         {
             var s = ValueOrDefault(tb);
-            return TryNum(s, out var v) ? v : (double?)null;
+            return TryNum(s, out var v) ? v : null;
         }
 
         /// <summary>
@@ -348,7 +348,7 @@ namespace solvidex
                 v = n / d;
             }
             else if (!TryNum(s, out v)) return null;
-            return v > 0 ? v : (double?)null;
+            return v > 0 ? v : null;
         }
 
         private static bool IsValidSize(RowItem item) =>
