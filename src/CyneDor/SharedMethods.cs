@@ -419,7 +419,7 @@ namespace CyneDor
             DataTree<(Point3d pt, int index, int count, Polyline pl)> ptsInfos = new();
             var info = new List<(GH_Path branch, Point3d pt, int index, int count, Polyline crv)>();
 
-            var convexPts = new DataTree<Point3d>();
+            var everyPts = new DataTree<Point3d>();
             var concavePts = new DataTree<Point3d>();
 
 
@@ -444,7 +444,7 @@ namespace CyneDor
 
 
             var everyData = EveryPt(originalCrvs);
-            convexPts.MergeTree(everyData.pts);
+            everyPts.MergeTree(everyData.pts);
 
             info.AddRange(everyData.info);
 
@@ -471,7 +471,7 @@ namespace CyneDor
 
             // The second item holds every outline vertex and the third the concave/convex cut
             // start points.
-            return (firstCut, convexPts, concavePts);
+            return (firstCut, everyPts, concavePts);
 
         }
 
@@ -695,18 +695,18 @@ namespace CyneDor
                             if (IsCrvIntersect(crv, cut, concaveIndex, count) &&
                                 srf.PathExists(path))
                             {
-                                bool outside = false;
+                                bool inside = false;
                                 // A cut is kept as soon as its midpoint lies on any brep of the
                                 // branch.
                                 foreach (var brep in srf.Branch(path))
                                 {
                                     if (!IsCrvOutside(brep, cut))
                                     {
-                                        outside = true;
+                                        inside = true;
                                         break;
                                     }
                                 }
-                                if (outside)
+                                if (inside)
                                     acceptedCuts.Add(cut);
                             }
                         }
