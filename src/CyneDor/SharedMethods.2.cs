@@ -238,10 +238,10 @@ namespace CyneDor
             u.Unitize();
             v.Unitize();
             var dot = Math.Abs(u * v);
-            var perpAng = RhinoMath.ToRadians(5.0);
+            var parallelAngTol = RhinoMath.ToRadians(5.0);
             // The absolute dot product lets the two edges point in opposite directions. The
             // threshold is cos 5°, about 0.9962.
-            if (dot < Math.Cos(perpAng)) return false;
+            if (dot < Math.Cos(parallelAngTol)) return false;
 
             // Step 3: 짧은 쪽= 대각 꼭짓점 2개 → 중앙선 생성
             var pairs = new List<Line>{
@@ -337,9 +337,9 @@ namespace CyneDor
                     bool startTouched = false;
                     bool endTouched = false;
 
-                    foreach (var touched1 in touchCurves)
+                    foreach (var touchCrv in touchCurves)
                     {
-                        var inters = Intersection.CurveCurve(crv, touched1, Tol(), Tol());
+                        var inters = Intersection.CurveCurve(crv, touchCrv, Tol(), Tol());
                         if (inters == null) continue;
 
                         foreach (var ev in inters)
@@ -589,8 +589,8 @@ namespace CyneDor
                         var split = line.Split(cutPoints);
                         if (split != null && split.Length > 0)
                         {
-                            foreach (var cut in split)
-                                result.Add(cut, path);
+                            foreach (var piece in split)
+                                result.Add(piece, path);
                         }
                         else
                         {
@@ -614,9 +614,9 @@ namespace CyneDor
             {
                 foreach (var brep in input.Branch(path))
                 {
-                    var cur = CutLines.PathExists(path) ? CutLines.Branch(path) : new List<Curve>();
+                    var cutters = CutLines.PathExists(path) ? CutLines.Branch(path) : new List<Curve>();
 
-                    var cutted = brep.Split(cur, Tol());
+                    var cutted = brep.Split(cutters, Tol());
 
                     // When splitting gives no pieces, the brep is kept whole so it is not lost.
                     if (cutted != null && cutted.Length > 0)
