@@ -156,13 +156,13 @@ namespace CyneDor
             DataTree<Brep> movedSlab2 = MoveTree(scaledSlab2, moveTransform);
             DataTree<Brep> movedSlab3 = MoveTree(scaledSlab3, moveTransform);
             DataTree<Brep> movedRoof = MoveTree(scaledRoof, moveTransform);
-            DataTree<Brep> movedRailing = MoveTree(scaledAccessory, moveTransform);
+            DataTree<Brep> movedAccessory = MoveTree(scaledAccessory, moveTransform);
 
             // recalculate bbox
             var allMovedTrees = new List<DataTree<Brep>>
             {
                 movedBoundary, movedOutline, movedStair, movedBalcony, movedWall, movedWindow,
-                movedSlab1, movedSlab2, movedSlab3, movedRoof, movedRailing
+                movedSlab1, movedSlab2, movedSlab3, movedRoof, movedAccessory
             };
             // This is recomputed after moving, so its Min sits at the origin whenever geometry
             // exists.
@@ -178,7 +178,7 @@ namespace CyneDor
             var bbWindow = CalcIndividualBB(movedWindow);
 
             return (movedBoundary, movedOutline, movedStair, movedBalcony, movedWall, movedWindow,
-                movedSlab1, movedSlab2, movedSlab3, movedRoof, movedRailing,
+                movedSlab1, movedSlab2, movedSlab3, movedRoof, movedAccessory,
                 newOverallBB,
                 bbBoundary, bbOutline,
                 bbStair, bbBalcony, bbWall, bbWindow);            
@@ -412,9 +412,9 @@ namespace CyneDor
                 }
             }
             // convert breps back to lines
-            DataTree<Curve> dispIDs = BrepToLine(unifiedCleanedBreps);
+            DataTree<Curve> outlineCrvs = BrepToLine(unifiedCleanedBreps);
             // merge both data trees
-            dispIDs.MergeTree(extrusionOutline);
+            outlineCrvs.MergeTree(extrusionOutline);
             // calculate bounding boxes
             DataTree<BoundingBox> bboxes = new DataTree<BoundingBox>();
             foreach (var path in input.Paths)
@@ -427,17 +427,17 @@ namespace CyneDor
             }
 
             // set height of lines based on bounding boxes
-            foreach (var path in dispIDs.Paths)
+            foreach (var path in outlineCrvs.Paths)
             {
                 // The height comes from the first brep of the matching input branch, using its
                 // accurate box.
                 var zHeight = useMaxZ ? bboxes.Branch(path)[0].Max.Z : bboxes.Branch(path)[0].Min.Z;
                 var translationMatrix = Transform.Translation(new Vector3d(0, 0, zHeight));
-                for (int i = 0; i < dispIDs.Branch(path).Count; i++)
+                for (int i = 0; i < outlineCrvs.Branch(path).Count; i++)
                 {
-                    Curve crv = dispIDs.Branch(path)[i];
+                    Curve crv = outlineCrvs.Branch(path)[i];
                     // The curves were projected to z = 0, so this shift sets their absolute
-                    // height. It mutates the curves held in dispIDs.
+                    // height. It mutates the curves held in outlineCrvs.
                     crv.Transform(translationMatrix);
                     outline.Add(crv, path);
                 }   
@@ -578,7 +578,7 @@ namespace CyneDor
                                     continue;
 
                                 //check that the line cuts one of the curve segments, 
-                                bool isContained = false;
+                                bool crossesOutline = false;
                                 // Crossings are tested against the outline curves of every path,
                                 // not just the current one.
                                 foreach(var pth in outline.Paths)
@@ -596,21 +596,21 @@ namespace CyneDor
                                             if (intersectionPoint.DistanceTo(allPoints[a]) >= Tol() && 
                                                 intersectionPoint.DistanceTo(allPoints[b]) >= Tol())
                                             {
-                                                isContained = true;
+                                                crossesOutline = true;
                                                 break;
                                             }
                                         }
-                                        if (isContained)
+                                        if (crossesOutline)
                                             break;
                                     }
-                                    if (isContained)
+                                    if (crossesOutline)
                                         break;
                                 }
 
                                 // A line is kept only if it crosses no outline curve away from its
                                 // own ends and IsCrvOutside is false for a brep of the srf branch
                                 // at this path. So srf needs that path.
-                                if (!isContained  && srf.Branch(path).Any(b => !IsCrvOutside(b, linCrv)))
+                                if (!crossesOutline  && srf.Branch(path).Any(b => !IsCrvOutside(b, linCrv)))
                                     spliterCrv.Add(linCrv, path);
                             }
                         }
@@ -638,7 +638,7 @@ namespace CyneDor
             {
                 foreach (var brep in cutBreps.Branch(path))
                 {
-                    bool containsFourEdges = false;
+                    bool hasCurvedEdge = false;
                     int curveCount = 0;
 
                     foreach (var edge in brep.Edges)
@@ -647,11 +647,11 @@ namespace CyneDor
                         // pieces whose edges are all straight go to mainBrep.
                         if (!edge.EdgeCurve.TryGetPolyline(out Polyline _))
                         {
-                            containsFourEdges = true;
+                            hasCurvedEdge = true;
                             curveCount += 1;
                         }
                     }
-                    if (containsFourEdges)
+                    if (hasCurvedEdge)
                         smallBrp.Add(brep, path);
                     else
                         mainBrp.Add(brep, path);
