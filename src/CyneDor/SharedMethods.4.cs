@@ -179,8 +179,8 @@ namespace CyneDor
             }
 
             // 每條射線與其曲線接合成輪廓，清理後保留近似方形者
-            var offset2s = new DataTree<Curve>();
-            var inputCurvesMatched = new DataTree<Curve>();
+            var cleanedOutlines = new DataTree<Curve>();
+            var centerLines = new DataTree<Curve>();
             foreach (var path in line.Paths)
             {
                 var lineItems = line.Branch(path);
@@ -209,19 +209,19 @@ namespace CyneDor
                 if (joined == null || joined.Length == 0) continue;
                 // Only the first joined curve is used; other loose pieces of the branch are
                 // ignored.
-                if (!CleanOutlineCurve(joined[0], out var offset2) || offset2 == null) continue;
-                offset2.TryGetPolyline(out var pl2);
+                if (!CleanOutlineCurve(joined[0], out var cleanedOutline) || cleanedOutline == null) continue;
+                cleanedOutline.TryGetPolyline(out var pl2);
                 // A failed conversion leaves pl2 null, and the path gives no output.
                 if (pl2 == null) continue;
-                if (!IsSquareLike(pl2, out var inputCurve)) continue;
+                if (!IsSquareLike(pl2, out var centerLine)) continue;
                 // Both outputs are added only after the square test passes, so they stay paired by
                 // path.
-                inputCurvesMatched.Add(inputCurve, path);
-                offset2s.Add(offset2, path);
+                centerLines.Add(centerLine, path);
+                cleanedOutlines.Add(cleanedOutline, path);
             }
 
             // Output only visible outlines (not deleted)
-            var cleanedCrv = new DataTree<Brep>();
+            var cleanedSrf = new DataTree<Brep>();
             var cleanedOnlyCrv = new DataTree<Curve>();
 
             // Paths are taken from Crvsrf. onlycrv branches on paths missing from Crvsrf are
@@ -235,7 +235,7 @@ namespace CyneDor
                 {
                     foreach (var s in Crvsrf.Branch(path))
                     {
-                        cleanedCrv.Add(s, path);
+                        cleanedSrf.Add(s, path);
                     }
                     if (onlycrv.PathExists(path))
                     {
@@ -246,9 +246,9 @@ namespace CyneDor
                     }
                 }
             }
-            // cleanedCrv (surfaces) fills cleanedSrf, offset2s fills cleanedCrv and
-            // inputCurvesMatched fills cleanedLine.
-            return (cleanedCrv, cleanedOnlyCrv, offset2s, inputCurvesMatched);
+            // cleanedSrf (surfaces) fills cleanedSrf, cleanedOutlines fills cleanedCrv and
+            // centerLines fills cleanedLine.
+            return (cleanedSrf, cleanedOnlyCrv, cleanedOutlines, centerLines);
         }
 
         /// <summary>
@@ -372,8 +372,8 @@ namespace CyneDor
                                 foreach (var t2 in divepts)
                                     lspts.Add(hst.PointAt(t2));
 
-                                var id = Curve.CreateInterpolatedCurve(lspts, 3);
-                                Midcrv.Add(id??hst, path);
+                                var resampled = Curve.CreateInterpolatedCurve(lspts, 3);
+                                Midcrv.Add(resampled??hst, path);
                             }
                         }
                     }
@@ -537,20 +537,20 @@ namespace CyneDor
 
             // Surface paths are matched against the tree UpperBranch returns, and LowerBranch is
             // applied to the result.
-            var upper_brep_branch = UpperBranch(input);
+            var upper_crv_branch = UpperBranch(input);
             var BrepTrim = new DataTree<Brep>();
 
             foreach (var path in surface.Paths)
             {
                 var lsb = surface.Branch(path);
 
-                if (!(upper_brep_branch.PathExists(path)))
+                if (!(upper_crv_branch.PathExists(path)))
                 {
                     BrepTrim.AddRange(lsb, path);
                 }
                 else
                 {
-                    var crv_trimbrep = upper_brep_branch.Branch(path);
+                    var crv_trimbrep = upper_crv_branch.Branch(path);
                     foreach (var b in lsb)
                     {
                         var ptSurfaceList = new List<Curve>();
@@ -578,8 +578,7 @@ namespace CyneDor
                 }
             }
 
-            var BrepTrim_output = LowerBranch(BrepTrim);
-            return BrepTrim_output;
+            return LowerBranch(BrepTrim);
         }
 
         /// <summary>
@@ -596,23 +595,23 @@ namespace CyneDor
             for (int i = 0; i < wall.BranchCount; i++)
             {
                 var p = wall.Paths[i];
-                var _l = wall.Branches[i];
+                var wallBreps = wall.Branches[i];
 
                 if (cutter.PathExists(p) == false)
                 {
-                    ts.AddRange(_l, p);
+                    ts.AddRange(wallBreps, p);
                     continue;
                 }
 
-                var _l2 = cutter.Branch(p);
-                for (int j = 0; j < _l.Count; j++)
+                var cutterBreps = cutter.Branch(p);
+                for (int j = 0; j < wallBreps.Count; j++)
                 {
-                    var b = _l[j];
+                    var b = wallBreps[j];
 
                     // A failed or empty difference keeps the original brep.
-                    var t = Brep.CreateBooleanDifference(new List<Brep>() { b }, _l2, Tol());
-                    if (t != null && t.Length > 0)
-                        ts.AddRange(t, p);
+                    var diff = Brep.CreateBooleanDifference(new List<Brep>() { b }, cutterBreps, Tol());
+                    if (diff != null && diff.Length > 0)
+                        ts.AddRange(diff, p);
                     else ts.Add(b, p);
                 }
             }
