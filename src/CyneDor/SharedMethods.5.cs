@@ -348,18 +348,18 @@ namespace CyneDor
                     Curve verticalCurve = surface.IsoCurve(1, surface.Domain(0).Min);
 
                     Curve longestDirCurve = null;
-                    Vector3d hStart = horizontalCurve.PointAtEnd - horizontalCurve.PointAtStart;
-                    Vector3d vStart = verticalCurve.PointAtEnd - verticalCurve.PointAtStart;
-                    hStart.Unitize();
-                    vStart.Unitize();
+                    Vector3d hDir = horizontalCurve.PointAtEnd - horizontalCurve.PointAtStart;
+                    Vector3d vDir = verticalCurve.PointAtEnd - verticalCurve.PointAtStart;
+                    hDir.Unitize();
+                    vDir.Unitize();
                     // The guide curve must run mostly vertically, with its Z part over 0.9 of unit
                     // length, roughly within 26 degrees of the Z axis; if neither iso curve does,
                     // the panel is passed on unrolled.
-                    if (Math.Abs(hStart.Z) > 0.9)
+                    if (Math.Abs(hDir.Z) > 0.9)
                     {
                         longestDirCurve = horizontalCurve;
                     }
-                    else if (Math.Abs(vStart.Z) > 0.9)
+                    else if (Math.Abs(vDir.Z) > 0.9)
                     {
                         longestDirCurve = verticalCurve;
                     }
