@@ -633,7 +633,7 @@ namespace CyneDor
         /// </summary>
         internal static (DataTree<Curve> squareLines, DataTree<Curve> squareLikeLines, DataTree<Curve> surface, DataTree<Curve> unMatched) Splite_elsCrv(DataTree<Curve> elseCrv, DataTree<Curve> verticLine, DataTree<Curve> CutLines, DataTree<Curve> cutMid)
         {
-            DataTree<Curve> squarelins1 = new DataTree<Curve>();
+            DataTree<Curve> squareLikeLines = new DataTree<Curve>();
             DataTree<Curve> surface = new DataTree<Curve>();
             DataTree<Curve> endCrv = new DataTree<Curve>();
             DataTree<Curve> oneLines = new DataTree<Curve>();
@@ -646,18 +646,18 @@ namespace CyneDor
                 var surfaces = Brep.CreatePlanarBreps(crvs, Tol());
                 if (surfaces != null)
                 {
-                    var vericcrvs = verticLine.PathExists(pth)? verticLine.Branch(pth):null;
+                    var verticalCrvs = verticLine.PathExists(pth)? verticLine.Branch(pth):null;
                     foreach (var srf in surfaces)
                     {
                         
                         // With no vertical lines for this path, the regions are kept whole.
-                        if (vericcrvs == null|| vericcrvs.Count==0)
+                        if (verticalCrvs == null|| verticalCrvs.Count==0)
                         {
                             filteredsurface.Add(srf);
                         }
                         else
                         {
-                            var SplitSurface = srf.Split(vericcrvs,Tol());
+                            var SplitSurface = srf.Split(verticalCrvs,Tol());
                             if (SplitSurface != null&&SplitSurface.Length>0)
                             {
                                 filteredsurface.AddRange(SplitSurface);
@@ -692,12 +692,12 @@ namespace CyneDor
                 
             }
 
-            var SquareLines = new DataTree<Curve>();
-            var _fianlParas = new DataTree<Curve>();
+            var fourSidedCrvs = new DataTree<Curve>();
+            var allCutLines = new DataTree<Curve>();
             // Cut lines and vertical lines are merged into one tree. SquareLine then treats split
             // edges as overlapped edges, the same as cut edges.
-            _fianlParas.MergeTree(CutLines);
-            _fianlParas.MergeTree(verticLine);
+            allCutLines.MergeTree(CutLines);
+            allCutLines.MergeTree(verticLine);
             foreach (var cpaths in endCrv.Paths)
             {
              
@@ -732,7 +732,7 @@ namespace CyneDor
                             // centre line.
                             if(pol.Count-1== 4)
                             {
-                                SquareLines.Add(crv, cpaths);               
+                                fourSidedCrvs.Add(crv, cpaths);               
                             }
                             else 
                             { 
@@ -740,7 +740,7 @@ namespace CyneDor
                                 // IsSquareLike accepts them and returns its out curve.
                                 if (IsSquareLike(pol, out Curve square))
                                 {
-                                    squarelins1.Add(square, cpaths);
+                                    squareLikeLines.Add(square, cpaths);
                                 }
                                 else
                                 oneLines.Add(crv, cpaths);
@@ -759,8 +759,8 @@ namespace CyneDor
                 }
             }
 
-            var SquareLines1 = SquareLine(SquareLines, _fianlParas);
-            return (SquareLines1, squarelins1, surface, oneLines);
+            var squareLines = SquareLine(fourSidedCrvs, allCutLines);
+            return (squareLines, squareLikeLines, surface, oneLines);
         }
     }
 }
