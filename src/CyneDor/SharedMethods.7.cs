@@ -22,7 +22,7 @@ namespace CyneDor
         {
             #region 判断边角切线 upper
 
-            DataTree<Curve> Line1a;
+            DataTree<Curve> cornerCrvs;
             DataTree<Curve> touchedCrv_temp = new DataTree<Curve>();
 
             foreach (GH_Path path in touchedCrv.Paths)
@@ -73,24 +73,23 @@ namespace CyneDor
 
             // UpperBranch is assumed to regroup the candidates one path level up so that each
             // branch holds the corner outlines for one part.
-            Line1a = UpperBranch(touchedCrv_temp); //判断角部直线 这里是角部直线
+            cornerCrvs = UpperBranch(touchedCrv_temp); //判断角部直线 这里是角部直线
 
             /*判断切线不能干涉到切缝内的部分*/
             DataTree<Curve> Line1_temp = new DataTree<Curve>();
 
-            foreach (GH_Path path in Line1a.Paths)
+            foreach (GH_Path path in cornerCrvs.Paths)
             {
                 // Every cut midline in the whole tree is tested against every branch, so a midline
                 // can land in several branches if it lies inside outlines of more than one part.
                 foreach (Curve curve in cutMid.AllData())
                 {
-                    Curve c = curve;
                     // The midpoint at half the arc length stands in for the whole curve when
                     // testing containment.
-                    Point3d p3d = c.PointAtNormalizedLength(0.5); //取中间点
+                    Point3d p3d = curve.PointAtNormalizedLength(0.5); //取中间点
                     bool isInterior = false;
 
-                    foreach (Curve curve1 in Line1a.Branch(path))
+                    foreach (Curve curve1 in cornerCrvs.Branch(path))
                     {
                         // The return value of TryGetPlane is not checked; for a non-planar curve
                         // the containment test runs with whatever plane comes back.
@@ -121,12 +120,12 @@ namespace CyneDor
             //判断所有可能生产直线可能端点的点
             DataTree<Point3d> Cut_Ebody = new DataTree<Point3d>();
 
-            foreach (GH_Path path in Line1a.Paths)
+            foreach (GH_Path path in cornerCrvs.Paths)
             {
                 foreach (Point3d pt in cutMidPt.AllData())
                 {
                     bool isInterior = false;
-                    foreach (Curve curve in Line1a.Branch(path))
+                    foreach (Curve curve in cornerCrvs.Branch(path))
                     {
                         curve.TryGetPlane(out Plane myPlane);
 
@@ -157,12 +156,12 @@ namespace CyneDor
             }
 
             DataTree<Point3d> squarePts_tree_passedUpper = new DataTree<Point3d>();
-            foreach (GH_Path path in Line1a.Paths)
+            foreach (GH_Path path in cornerCrvs.Paths)
             {
                 List<Point3d> squarepassed = new List<Point3d>();
                 foreach (Point3d pt in squarePts_tree.AllData())
                 {
-                    foreach (Curve crv in Line1a.Branch(path))
+                    foreach (Curve crv in cornerCrvs.Branch(path))
                     {
                         // A square endpoint is kept only if it lies on a corner outline within
                         // Tol(), and the break stops it being added once per curve of the same
@@ -211,13 +210,13 @@ namespace CyneDor
 
                             foreach (Point3d pt in squarePts_tree_passedUpper.Branch(path))
                             {
-                                if (pt2_cutline.ClosestPoint(pt, out double temp))
+                                if (pt2_cutline.ClosestPoint(pt, out double t))
                                 {
-                                    Point3d pt_closet = pt2_cutline.PointAt(temp);
-                                    squarePts_tree_with_ptNames.Add(pt_closet, extendedPath);
+                                    Point3d pt_closest = pt2_cutline.PointAt(t);
+                                    squarePts_tree_with_ptNames.Add(pt_closest, extendedPath);
                                     // Each square endpoint is joined to its closest point on the
                                     // midline, giving a short perpendicular-style cut line.
-                                    ptstocut.Add(new Line(pt, pt_closet).ToNurbsCurve(), extendedPath);
+                                    ptstocut.Add(new Line(pt, pt_closest).ToNurbsCurve(), extendedPath);
                                 }
                             }
                         }
@@ -401,7 +400,7 @@ namespace CyneDor
                 {
                     // Curves that are also in the matching middle branch are compared by reference
                     // and contribute no endpoints.
-                    HashSet<Curve> bars = (middleCrv != null && middleCrv.PathExists(path))
+                    HashSet<Curve> middleCrvs = (middleCrv != null && middleCrv.PathExists(path))
                         ? new HashSet<Curve>(middleCrv.Branch(path))
                         : new HashSet<Curve>();
 
@@ -409,7 +408,7 @@ namespace CyneDor
 
                     foreach (var curve in curves)
                     {
-                        if (bars.Contains(curve)) continue;
+                        if (middleCrvs.Contains(curve)) continue;
                         Endpoints.Add(curve.PointAtStart);
                         Endpoints.Add(curve.PointAtEnd);
                     }
@@ -423,10 +422,10 @@ namespace CyneDor
                         {
                             // An endpoint always touches its own curve, so fewer than two touches
                             // means no other curve in the branch reaches it and it is a free end.
-                            curve.ClosestPoint(pt, out double temp);
-                            // The return value of ClosestPoint is ignored here; if it fails, temp
+                            curve.ClosestPoint(pt, out double t);
+                            // The return value of ClosestPoint is ignored here; if it fails, t
                             // may not be a valid parameter.
-                            if (pt.DistanceTo(curve.PointAt(temp)) < Tol())
+                            if (pt.DistanceTo(curve.PointAt(t)) < Tol())
                             {
                                 touchesCount++;
                                 if (touchesCount >= 2)
