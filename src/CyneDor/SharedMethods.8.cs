@@ -163,10 +163,10 @@ namespace CyneDor
             var cleanedTree = new DataTree<Curve>();
             for (int i = 0; i < border.BranchCount; i++)
             {
-                var list = border.Branches[i];
+                var crvs = border.Branches[i];
                 var path = border.Paths[i];
 
-                foreach (var crv in list)
+                foreach (var crv in crvs)
                 {
                     if (crv == null) continue;
                     // Polycurves are broken into segments so JoinCrv can rejoin them with the
@@ -422,11 +422,11 @@ namespace CyneDor
                             var overlaps = false;
                             foreach (var sfcEdge in sfc.Edges)
                             {
-                                var ovelapTest = Intersection.CurveCurve(tempCrv, sfcEdge, Tol(), Tol());
-                                if (ovelapTest == null) continue;
-                                foreach (var sdsd in ovelapTest)
+                                var intersections = Intersection.CurveCurve(tempCrv, sfcEdge, Tol(), Tol());
+                                if (intersections == null) continue;
+                                foreach (var ixEvent in intersections)
                                 {
-                                    if (sdsd.IsOverlap)
+                                    if (ixEvent.IsOverlap)
                                     {
                                         overlaps = true;
                                         break;
@@ -600,26 +600,26 @@ namespace CyneDor
                     // Crossing the edge direction with Z gives a horizontal vector perpendicular
                     // to the edge. Near-vertical edges were excluded in step 1, so the result is
                     // not near zero.
-                    var zAxis = Vector3d.CrossProduct(link, Vector3d.ZAxis);
-                    zAxis.Unitize();
+                    var offsetDir = Vector3d.CrossProduct(link, Vector3d.ZAxis);
+                    offsetDir.Unitize();
 
                     var wallHalf = wall_material_thickness / 2;
-                    var basePt1 = ptOnList + zAxis * wallHalf;
-                    var basePt2 = ptOnList - zAxis * wallHalf;
+                    var basePt1 = ptOnList + offsetDir * wallHalf;
+                    var basePt2 = ptOnList - offsetDir * wallHalf;
 
-                    var otherEndpoint = Point3d.Unset;
+                    var otherMid = Point3d.Unset;
                     foreach (var other in curves)
                     {
                         if (other != c)
                         {
-                            otherEndpoint = (other.PointAtStart + other.PointAtEnd) / 2;
+                            otherMid = (other.PointAtStart + other.PointAtEnd) / 2;
                             break;
                         }
                     }
 
                     // With a single edge there is nothing to compare against, so the offset always
                     // goes to the basePt1 side.
-                    if (otherEndpoint == Point3d.Unset)
+                    if (otherMid == Point3d.Unset)
                     {
                         rebuildRailedLine.Add(basePt1, path);
                     }
@@ -629,7 +629,7 @@ namespace CyneDor
                         // edge at this corner is kept, so the offset line runs on the outside of
                         // the corner. With thickness 4 the two candidates sit 2 units either side
                         // of the base point.
-                        var chosen = basePt1.DistanceTo(otherEndpoint) > basePt2.DistanceTo(otherEndpoint) ? basePt1 : basePt2;
+                        var chosen = basePt1.DistanceTo(otherMid) > basePt2.DistanceTo(otherMid) ? basePt1 : basePt2;
                         rebuildRailedLine.Add(chosen, path);
                     }
                 }
