@@ -199,14 +199,14 @@ namespace CyneDor
 			for (int i = 0; i < baseCut.BranchCount; i++)
 			{
 				GH_Path path = baseCut.Paths[i];
-				List<(int idx, Curve crv)> uses = baseCut.Branch(path);
+				List<(int idx, Curve crv)> branchBaseCuts = baseCut.Branch(path);
 
 				int cutLinIdx = cutlines_new_input.Paths.IndexOf(path);
 				if (cutLinIdx == -1)
 					continue;
 				var availableCuts = cutlines_new_input.Branches[cutLinIdx];
 
-				foreach (var (baseIdx, baseCrv) in uses)
+				foreach (var (baseIdx, baseCrv) in branchBaseCuts)
 				{
 					// FirstOrDefault on a value tuple yields (0, null) when nothing matches, so a
 					// null list means this index has no candidates.
@@ -295,14 +295,14 @@ namespace CyneDor
 			for (int i = 0; i < baseCut.BranchCount; i++)
 			{
 				GH_Path path = baseCut.Paths[i];
-				List<(int idx, Curve crv)> uses = baseCut.Branch(path);
+				List<(int idx, Curve crv)> branchBaseCuts = baseCut.Branch(path);
 
 				int cutLinIdx = cutlines_new_input.Paths.IndexOf(path);
 				if (cutLinIdx == -1)
 					continue;
 				var availableCuts = cutlines_new_input.Branches[cutLinIdx];
 
-				foreach (var (baseIdx, baseCrv) in uses)
+				foreach (var (baseIdx, baseCrv) in branchBaseCuts)
 				{
 					var matchingTanList = availableCuts.FirstOrDefault(t => t.Item1 == baseIdx).Item2;
 					if (matchingTanList == null){
@@ -414,8 +414,8 @@ namespace CyneDor
 				// A path missing from either tree passes all its right cuts through unchanged.
 				if (rightPts == null || avoid == null)
 				{
-					foreach (var cTuple in cut_right.Branch(path))
-						dataOut.Add(cTuple, path);
+					foreach (var crv in cut_right.Branch(path))
+						dataOut.Add(crv, path);
 					continue;
 				}
 				double tol = Tol();
