@@ -159,7 +159,7 @@ namespace CyneDor
                 }
             }
 
-            DataTree<Curve> shortCrvs = new DataTree<Curve>();
+            DataTree<Curve> noShortEdgeCrvs = new DataTree<Curve>();
             foreach (var path in notRec.Paths)
             {
                 foreach (var item in notRec.Branch(path))
@@ -167,30 +167,30 @@ namespace CyneDor
                     if (item.TryGetPolyline(out Polyline polyline))
                     {
                         int num = polyline.Count - 1;
-                        bool minValue = false;
+                        bool hasShortEdge = false;
 
                         for (int i = 0; i < num; i++)
                         {
                             if (polyline[i].DistanceTo(polyline[(i + 1) % num]) - wall_material_thickness < -Tol())
                             {
-                                minValue = true;
+                                hasShortEdge = true;
                                 break;
                             }
                         }
                         // Only outlines whose every edge is at least the material thickness minus
                         // Tol() long go on to the replacement step.
-                        if (!minValue)
+                        if (!hasShortEdge)
                         {
-                            shortCrvs.Add(item, path);
+                            noShortEdgeCrvs.Add(item, path);
                         }
 
                     }
                 }
             }
 
-            foreach (var path in shortCrvs.Paths)
+            foreach (var path in noShortEdgeCrvs.Paths)
             {
-                foreach (var curve in shortCrvs.Branch(path))
+                foreach (var curve in noShortEdgeCrvs.Branch(path))
                 {
 
                     if (curve.TryGetPolyline(out Polyline polyline))
@@ -548,7 +548,7 @@ namespace CyneDor
                 }
 
             }
-            DataTree<Curve> tempCrv = new DataTree<Curve>();
+            DataTree<Curve> horizontalNakedCrvs = new DataTree<Curve>();
             foreach (var path in pseudoClosedBrep.Paths)
             {
                 foreach (var brep in pseudoClosedBrep.Branch(path))
@@ -563,7 +563,7 @@ namespace CyneDor
                             // Keeps naked edges whose chord is within about 0.57° of horizontal.
                             if (Math.Abs(dir.Z) < 0.01)
                             {
-                                tempCrv.Add(edge.EdgeCurve, path);
+                                horizontalNakedCrvs.Add(edge.EdgeCurve, path);
                             }
                         }
                     }
@@ -571,9 +571,9 @@ namespace CyneDor
             }
 
             DataTree<Brep> loftSrf = new DataTree<Brep>();
-            foreach (var path in tempCrv.Paths)
+            foreach (var path in horizontalNakedCrvs.Paths)
             {
-                var Crvs = tempCrv.Branch(path);
+                var Crvs = horizontalNakedCrvs.Branch(path);
 
                 List<bool> used = new List<bool>(new bool[Crvs.Count]);
                 int j = 0;
@@ -684,14 +684,13 @@ namespace CyneDor
         internal static (DataTree<Brep> wideSrf, DataTree<Brep> narrowSrf) WideSrf(DataTree<Brep> capBrep, double wall_material_thickness)
         {
             var breps = UpperBranch(capBrep);
-            var angle = AngleCalculation(breps);
-            var result = angle.Item2;
+            var verticalFaces = AngleCalculation(breps).Item2;
             DataTree<Brep> maxSrf = new DataTree<Brep>();
             DataTree<Brep> minSrf = new DataTree<Brep>();
 
-            foreach (var path in result.Paths)
+            foreach (var path in verticalFaces.Paths)
             {
-                var branch = result.Branch(path);
+                var branch = verticalFaces.Branch(path);
                 var candidates = new List<Brep>();
 
                 foreach (var brep in branch)
@@ -738,7 +737,7 @@ namespace CyneDor
                 }
 
                 // If every face was excluded, the whole branch is ranked instead, and Sort then
-                // reorders that branch of result itself.
+                // reorders that branch of verticalFaces itself.
                 var finalCandidates = (candidates.Count > 0) ? candidates : branch;
 
                 //sort the candidates by area
@@ -756,9 +755,9 @@ namespace CyneDor
 
                 // With one candidate both outputs get the same face. Each branch must hold at
                 // least one face for index 0 to exist.
-                int maxIndex = finalCandidates.Count >= 2 ? 1 : 0;
+                int narrowIndex = finalCandidates.Count >= 2 ? 1 : 0;
                 maxSrf.Add(finalCandidates[0], path);
-                minSrf.Add(finalCandidates[maxIndex], path);
+                minSrf.Add(finalCandidates[narrowIndex], path);
             }
 
             DataTree<Brep> wideSrf = LowerBranch(maxSrf);
