@@ -189,7 +189,7 @@ namespace CyneDor
                     var extruded = srf.Faces[0].CreateExtrusion(new LineCurve(Point3d.Origin, Point3d.Origin + extrusionVector), true);
                     if (extruded != null)
                     {
-                        extrudSrf.Add(extruded!, path);
+                        extrudSrf.Add(extruded, path);
                     }
                 }
             }
@@ -204,7 +204,7 @@ namespace CyneDor
         internal static DataTree<Brep> FlattenBreps(DataTree<Brep> wideSrf_final)
         {
             // Create a DataTree to store the flattened surfaces
-            var flattenedCrv_final = new DataTree<Brep>();
+            var flattenedSrf_final = new DataTree<Brep>();
 
             // Iterate through each path in the DataTree
             foreach (var path in wideSrf_final.Paths)
@@ -257,11 +257,11 @@ namespace CyneDor
                     }
 
                     // Add the flattened plane to the output DataTree
-                    flattenedCrv_final.Add(modifiedSrf, path);
+                    flattenedSrf_final.Add(modifiedSrf, path);
                 }
             }
 
-            return flattenedCrv_final;
+            return flattenedSrf_final;
         }
 
         /// <summary>
@@ -456,7 +456,7 @@ namespace CyneDor
                         flip_surface.Flip();
                     }
 
-                    Extrusion_normal.Add(flip_surface!, path);
+                    Extrusion_normal.Add(flip_surface, path);
                 }
             }
 
@@ -484,7 +484,7 @@ namespace CyneDor
                         var extruded = face.Faces[0].CreateExtrusion(new Line(Point3d.Origin, ExtrudeTo).ToNurbsCurve(), true);
                         if (extruded != null)
                         {
-                            Extrusion.Add(extruded!, path);
+                            Extrusion.Add(extruded, path);
                         }
                     }
                 }
