@@ -75,7 +75,7 @@ namespace CyneDor {
 
 
             // Find the curve that is the outline of the region and match with each level
-            DataTree<Curve> xxCurveCollector = new DataTree<Curve>();
+            DataTree<Curve> levelCurveCollector = new DataTree<Curve>();
 
             foreach (var path in slab_z.Paths) {
                 // Only the first face of the first brep in each slab branch sets the level and
@@ -111,15 +111,15 @@ namespace CyneDor {
                     // height. Curves whose centre lies on the outline or outside it are not
                     // assigned.
                     if (slabOutline.Contains(checkPoint, Plane.WorldXY, Tol()) == PointContainment.Inside) {
-                        xxCurveCollector.Add(curve, path);
+                        levelCurveCollector.Add(curve, path);
                     }
                 }
             }
 
             // Clean up
             DataTree<Curve> joinedCurveCollector = new DataTree<Curve>();
-            foreach (var ePath in xxCurveCollector.Paths) {
-                var branch = xxCurveCollector.Branch(ePath);
+            foreach (var ePath in levelCurveCollector.Paths) {
+                var branch = levelCurveCollector.Branch(ePath);
                 if (!slab_z.PathExists(ePath)) {
                     continue;
                 }
@@ -153,10 +153,10 @@ namespace CyneDor {
                     continue;
                 }
                 // Exclude features from the joined curve(s)
-                List<Curve> wallApartsCollector = new List<Curve>();
+                List<Curve> slabEdges = new List<Curve>();
                 foreach (var brep in slabBranch) {
                     foreach (var edge in brep.Edges) {
-                        wallApartsCollector.Add(edge);
+                        slabEdges.Add(edge);
                     }
                 }
                 foreach (var joinedCurve in joinedBranch) {
@@ -178,17 +178,17 @@ namespace CyneDor {
                     foreach (var temp_Curve in temp_Curves) {
                         var startP = temp_Curve.PointAtStart;
                         var endP = temp_Curve.PointAtEnd;
-                        bool point1 = wallApartsCollector.Any(e => {
+                        bool startOnEdge = slabEdges.Any(e => {
                             e.ClosestPoint(startP, out double t);
                             return e.PointAt(t).DistanceTo(startP) < Tol();
                         });
-                        bool point2 = wallApartsCollector.Any(e => {
+                        bool endOnEdge = slabEdges.Any(e => {
                             e.ClosestPoint(endP, out double t);
                             return e.PointAt(t).DistanceTo(endP) < Tol();
                         });
                         // A segment with both ends on slab edges runs along the slab border and is
                         // discarded. Segments with at least one free end are kept.
-                        if (!(point1 && point2)) {
+                        if (!(startOnEdge && endOnEdge)) {
                             outlineCurveCollector.Add(temp_Curve, path);
                         }
                     }
@@ -209,7 +209,7 @@ namespace CyneDor {
                 collectorBrep.Add(zBranch[0], path);
             }
 
-            DataTree<Brep> collectorBreppp = new DataTree<Brep>();
+            DataTree<Brep> collectorLayoutBrep = new DataTree<Brep>();
             foreach (var path in slab_inRectangle.Paths) {
                 List<Brep> breps = slab_inRectangle.Branch(path);
                 List<TextEntity> texts = slab_Labels.Branch(path);
@@ -218,7 +218,7 @@ namespace CyneDor {
                     // throws if the label has no leading integer or if there are fewer labels than
                     // breps.
                     int placeValue = int.Parse(texts[i].PlainText.Split('-')[0]);
-                    collectorBreppp.Add(breps[i], new GH_Path(placeValue));
+                    collectorLayoutBrep.Add(breps[i], new GH_Path(placeValue));
                 }
             }
 
@@ -228,15 +228,15 @@ namespace CyneDor {
                 // sub-branch of a level shares one transform.
                 var splitPath = new GH_Path(path.Indices[0]);
 
-                if (!collectorBrep.PathExists(splitPath) || !collectorBreppp.PathExists(splitPath)) {
+                if (!collectorBrep.PathExists(splitPath) || !collectorLayoutBrep.PathExists(splitPath)) {
                     continue;
                 }
 
                 Brep brep = collectorBrep.Branch(splitPath)[0];
-                Brep breppp = collectorBreppp.Branch(splitPath)[0];
+                Brep layoutBrep = collectorLayoutBrep.Branch(splitPath)[0];
                 // Each slab's transform onto its labelled layout is applied to copies of the
                 // curves, which leaves the inputs unchanged.
-                var transformM = RigidMatchBrep(brep, breppp);
+                var transformM = RigidMatchBrep(brep, layoutBrep);
 
 
                 foreach (var curve in finalwall_bottom.Branch(path)) {
@@ -347,7 +347,7 @@ namespace CyneDor {
                     // Only neighbours lying below the parent along the upward-facing normal get an
                     // offset, so each shared edge is cut on one side only rather than on both
                     // panels.
-                    bool direction = Vector3d.Multiply(verticalCheck, itemPoint - parentPoint) < 0.0;
+                    bool isBelow = Vector3d.Multiply(verticalCheck, itemPoint - parentPoint) < 0.0;
                     // The panels meet at an interior angle of π minus the angle between their
                     // normals. Example: two faces at right angles give normals 90° apart, so angle
                     // = π/2.
@@ -356,7 +356,7 @@ namespace CyneDor {
                     // this thickness meet without overlap. Example: thickness 0.02 at a right
                     // angle gives 0.02 / tan(45°) = 0.02. Pairs failing the direction test get
                     // NaN, and those are skipped when the offset lines are built.
-                    double offestValue = (direction) ? (thickness / Math.Tan(angle / 2)) : double.NaN;
+                    double offestValue = (isBelow) ? (thickness / Math.Tan(angle / 2)) : double.NaN;
 
                     angleDegreeTree.Add(new GH_Number(angle), path);
                     angleOffsetTree.Add(new GH_Number(offestValue), path);
@@ -368,7 +368,7 @@ namespace CyneDor {
             DataTree<Brep> nonIntersectionBrep = new DataTree<Brep>();
             foreach (var path in touchingCurves.Paths) {
                 var curves = touchingCurves.Branch(path);
-                var angleValues = angleOffsetTree.Branch(path);
+                var offsetValues = angleOffsetTree.Branch(path);
 
                 int keyIndex = path.Indices[path.Indices.Length - 1];
                 GH_Path parentPath = new GH_Path(path.Indices.Take(path.Indices.Length - 1).ToArray());
@@ -377,8 +377,8 @@ namespace CyneDor {
                 nonIntersectionBrep.Add(parentBrep, path);
                 for (int i = 0; i < curves.Count; i++) {
                     var curve = curves[i];
-                    var angleV = angleValues[i].Value;
-                    if (double.IsNaN(angleV)) {
+                    var offsetValue = offsetValues[i].Value;
+                    if (double.IsNaN(offsetValue)) {
                         continue;
                     }
                     // Get normal at the middle of break edge (middle of the parent edge).
@@ -394,10 +394,10 @@ namespace CyneDor {
                     offestD.Unitize();
 
                     // Normal Advanced
-                    Point3d pp1 = curve.PointAtStart + offestD * angleV;
-                    Point3d pp2 = curve.PointAtEnd + offestD * angleV;
-                    Point3d pp3 = curve.PointAtStart - offestD * angleV;
-                    Point3d pp4 = curve.PointAtEnd - offestD * angleV;
+                    Point3d pp1 = curve.PointAtStart + offestD * offsetValue;
+                    Point3d pp2 = curve.PointAtEnd + offestD * offsetValue;
+                    Point3d pp3 = curve.PointAtStart - offestD * offsetValue;
+                    Point3d pp4 = curve.PointAtEnd - offestD * offsetValue;
 
                     // Check on which side exactly
                     Point3d crossCheck = parentFace.GetBoundingBox(false).Center;
