@@ -68,8 +68,8 @@ namespace CyneDor
                 for (int i = 0; i < branch.Count; i++)
                 {
                     // BakeObject handles doc-units bake from mm-based stored geometry
-                    var brateInput = branch[i];
-                    if (brateInput != null)
+                    var brep = branch[i];
+                    if (brep != null)
                     {
                         // Each item gets its own layer named "<first path index>-<item index>",
                         // e.g. path {3} item 1 becomes "3-1" under the target layer.
@@ -90,12 +90,12 @@ namespace CyneDor
                         attributes.LayerIndex = subLayerIdx2;
 
                         // Without conversion the stored brep is baked as it is.
-                        Brep bakedBrep = brateInput;
+                        Brep bakedBrep = brep;
                         if (NeedsUnitConversion())
                         {
                             // The brep is duplicated before transforming so the geometry held in
                             // the input tree keeps its stored scale and can be baked again.
-                            bakedBrep = brateInput.DuplicateBrep();
+                            bakedBrep = brep.DuplicateBrep();
                             bakedBrep.Transform(ToDocUnits());
                         }
 
@@ -127,8 +127,8 @@ namespace CyneDor
         /// </summary>
         internal static (DataTree<Curve> insideCurves, DataTree<Curve> outlineCurves) Sort_InOrOut(DataTree<Brep> objectBreps)
         {
-            var insideLines = new DataTree<Curve>();
-            var outlineLines = new DataTree<Curve>();
+            var outerLines = new DataTree<Curve>();
+            var innerLines = new DataTree<Curve>();
 
             foreach (GH_Path path in objectBreps.Paths)
             {
@@ -148,16 +148,16 @@ namespace CyneDor
                                 // second, whatever the local names suggest. Loops of other types
                                 // are dropped.
                                 if (loop.LoopType == BrepLoopType.Outer)
-                                    insideLines.Add(crv, path);
+                                    outerLines.Add(crv, path);
                                 else if (loop.LoopType == BrepLoopType.Inner)
-                                    outlineLines.Add(crv, path);
+                                    innerLines.Add(crv, path);
                             }
                         }
                     }
                 }
             }
 
-            return (insideLines, outlineLines);
+            return (outerLines, innerLines);
         }
 
         /// <summary>

@@ -375,7 +375,7 @@ internal static partial class SharedMethods
         var diag = allBbox.Diagonal;
         // The cutting planes are sized by the full bounding box diagonal so each one spans the
         // whole model whatever its position.
-        double numSpans = diag.Length;
+        double planeHalfSize = diag.Length;
         List<Brep> cutters = new List<Brep>();
         // Each tile step is 40 units smaller than the sheet, giving a margin on every sheet; a
         // length or width of 40 or less gives a non-positive step, and no cut along that axis.
@@ -388,8 +388,8 @@ internal static partial class SharedMethods
             Plane p = new Plane(new Point3d(x, 0, 0), Vector3d.XAxis);
             PlaneSurface ps = new PlaneSurface(
                 p,
-                new Interval(-numSpans, numSpans),
-                new Interval(-numSpans, numSpans)
+                new Interval(-planeHalfSize, planeHalfSize),
+                new Interval(-planeHalfSize, planeHalfSize)
             );
             cutters.Add(ps.ToBrep());
         }
@@ -399,8 +399,8 @@ internal static partial class SharedMethods
             Plane p = new Plane(new Point3d(0, y, 0), Vector3d.YAxis);
             PlaneSurface ps = new PlaneSurface(
                 p,
-                new Interval(-numSpans, numSpans),
-                new Interval(-numSpans, numSpans)
+                new Interval(-planeHalfSize, planeHalfSize),
+                new Interval(-planeHalfSize, planeHalfSize)
             );
             cutters.Add(ps.ToBrep());
         }
@@ -525,11 +525,11 @@ internal static partial class SharedMethods
 
         foreach (var edgeCurve in allBuildingEdgeCurves)
         {
-            double curveMaxZ = edgeCurve.PointAt(edgeCurve.Domain.Mid).Z;
+            double curveMidZ = edgeCurve.PointAt(edgeCurve.Domain.Mid).Z;
             // The target layer is the highest cutter whose centre is at or below the footprint
             // height plus tolerance, so a footprint lands on the piece just under it.
             double target = allCutterBreps
-                    .Where(x => x.CenterZ <= curveMaxZ + Tol())
+                    .Where(x => x.CenterZ <= curveMidZ + Tol())
                     .Select(x => x.CenterZ)
                     .DefaultIfEmpty(double.MinValue)
                     .Max();

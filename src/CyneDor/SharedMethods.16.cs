@@ -100,35 +100,35 @@ namespace CyneDor
                 verts.Add(mesh.Vertices.Point3dAt(i));
             }
 
-            Rhino.Geometry.Mesh topMesh = new Rhino.Geometry.Mesh();
-            topMesh.Vertices.AddVertices(verts);
+            Rhino.Geometry.Mesh bottomMesh = new Rhino.Geometry.Mesh();
+            bottomMesh.Vertices.AddVertices(verts);
 
             foreach (Rhino.Geometry.MeshFace face in mesh.Faces)
             {
                 // Every corner, including D, must sit on zMin. For a triangle D equals C, so
                 // triangles are tested the same way.
-                bool onTop =
+                bool onBottom =
                     Math.Abs(verts[face.A].Z - zMin) < planeTol &&
                     Math.Abs(verts[face.B].Z - zMin) < planeTol &&
                     Math.Abs(verts[face.C].Z - zMin) < planeTol &&
                     Math.Abs(verts[face.D].Z - zMin) < planeTol;
 
-                if (onTop)
+                if (onBottom)
                 {
-                    topMesh.Faces.AddFace(face);
+                    bottomMesh.Faces.AddFace(face);
                 }
             }
 
-            if (topMesh.Faces.Count == 0)
+            if (bottomMesh.Faces.Count == 0)
             {
                 return null;
             }
 
             // Compact drops the vertices no bottom face uses, so naked edges are traced only
             // around the selected faces.
-            topMesh.Compact();
+            bottomMesh.Compact();
 
-            Rhino.Geometry.Polyline[] naked = topMesh.GetNakedEdges();
+            Rhino.Geometry.Polyline[] naked = bottomMesh.GetNakedEdges();
             if (naked == null)
             {
                 return null;
@@ -206,22 +206,22 @@ namespace CyneDor
         /// </summary>
         internal static Grasshopper.DataTree<Rhino.Geometry.Brep> Contour_building(Grasshopper.DataTree<Rhino.Geometry.Brep> input, Grasshopper.DataTree<Rhino.Geometry.BoundingBox> _boundingbox_building, double thickness)
         {
-            Grasshopper.DataTree<Rhino.Geometry.Brep> lift = AngleCalculation(input).Item1;
-            Grasshopper.DataTree<Rhino.Geometry.Brep> output = new Grasshopper.DataTree<Rhino.Geometry.Brep>();
-            foreach (Grasshopper.Kernel.Data.GH_Path path in lift.Paths)
+            Grasshopper.DataTree<Rhino.Geometry.Brep> horizontalFaces = AngleCalculation(input).Item1;
+            Grasshopper.DataTree<Rhino.Geometry.Brep> lowestFaces = new Grasshopper.DataTree<Rhino.Geometry.Brep>();
+            foreach (Grasshopper.Kernel.Data.GH_Path path in horizontalFaces.Paths)
             {
-                List<Rhino.Geometry.Brep> breps = lift.Branch(path);
+                List<Rhino.Geometry.Brep> breps = horizontalFaces.Branch(path);
                 double minHeight = double.MaxValue;
                 foreach (Rhino.Geometry.Brep brep in breps)
                     minHeight = Math.Min(minHeight, brep.Vertices[0].Location.Z);
                 foreach (Rhino.Geometry.Brep brep in breps)
-                    if (Math.Abs(brep.Vertices[0].Location.Z - minHeight) < Tol()) output.Add(brep, path);
+                    if (Math.Abs(brep.Vertices[0].Location.Z - minHeight) < Tol()) lowestFaces.Add(brep, path);
             }
 
             Grasshopper.DataTree<Rhino.Geometry.Brep> contourBreps = new Grasshopper.DataTree<Rhino.Geometry.Brep>();
-            foreach (Grasshopper.Kernel.Data.GH_Path path in output.Paths)
+            foreach (Grasshopper.Kernel.Data.GH_Path path in lowestFaces.Paths)
             {
-                List<Rhino.Geometry.Brep> breps = output.Branch(path);
+                List<Rhino.Geometry.Brep> breps = lowestFaces.Branch(path);
                 for (int i = 0; i < breps.Count; i++)
                 {
                     Rhino.Geometry.Brep b = breps[i];
@@ -238,10 +238,10 @@ namespace CyneDor
                     {
                         // The offset is relative to the face's current height, so each copy lands
                         // exactly at z whatever its starting level.
-                        Rhino.Geometry.Vector3d newPoint = new Rhino.Geometry.Vector3d(0, 0, z - b.Vertices[0].Location.Z);
+                        Rhino.Geometry.Vector3d offset = new Rhino.Geometry.Vector3d(0, 0, z - b.Vertices[0].Location.Z);
                         Rhino.Geometry.Brep bNew = b.DuplicateBrep();
 
-                        bNew.Transform(Rhino.Geometry.Transform.Translation(newPoint));
+                        bNew.Transform(Rhino.Geometry.Transform.Translation(offset));
                         contourBreps.Add(bNew, path);
 
                         layerIndex++;
@@ -258,17 +258,17 @@ namespace CyneDor
         /// </summary>
         internal static (Grasshopper.DataTree<Rhino.Geometry.Brep>,Grasshopper.DataTree<Rhino.Geometry.Brep>) OffsetThickness(Grasshopper.DataTree<Rhino.Geometry.Brep> input,double thickness)
         {
-            Grasshopper.DataTree<Rhino.Geometry.Brep> aa=AngleCalculation(input).Item1;
-            Grasshopper.DataTree<Rhino.Geometry.Brep> bb=new Grasshopper.DataTree<Rhino.Geometry.Brep>();
-            foreach (Grasshopper.Kernel.Data.GH_Path path in aa.Paths)
+            Grasshopper.DataTree<Rhino.Geometry.Brep> horizontalFaces=AngleCalculation(input).Item1;
+            Grasshopper.DataTree<Rhino.Geometry.Brep> topFaces=new Grasshopper.DataTree<Rhino.Geometry.Brep>();
+            foreach (Grasshopper.Kernel.Data.GH_Path path in horizontalFaces.Paths)
             {
-                List<Rhino.Geometry.Brep> breps=aa.Branch(path);
+                List<Rhino.Geometry.Brep> breps=horizontalFaces.Branch(path);
 
                 double maxHeight=double.MinValue;
-                foreach (Rhino.Geometry.Brep item1 in breps)
+                foreach (Rhino.Geometry.Brep brep in breps)
                 {
-                    foreach (Rhino.Geometry.BrepVertex item2 in item1.Vertices)
-                        maxHeight=Math.Max(maxHeight,item2.Location.Z);
+                    foreach (Rhino.Geometry.BrepVertex vertex in brep.Vertices)
+                        maxHeight=Math.Max(maxHeight,vertex.Location.Z);
                 }
 
                 foreach (Rhino.Geometry.Brep brep in breps)
@@ -286,16 +286,16 @@ namespace CyneDor
                     }
 
                     if(isMaxHeight)
-                        bb.Add(brep,path);
+                        topFaces.Add(brep,path);
                 }
             }
 
-            Grasshopper.DataTree<Rhino.Geometry.Brep> containIBrep = new Grasshopper.DataTree<Rhino.Geometry.Brep>();
-            Grasshopper.DataTree<Rhino.Geometry.Brep> largeBrep = new Grasshopper.DataTree<Rhino.Geometry.Brep>();
+            Grasshopper.DataTree<Rhino.Geometry.Brep> rimBreps = new Grasshopper.DataTree<Rhino.Geometry.Brep>();
+            Grasshopper.DataTree<Rhino.Geometry.Brep> innerBreps = new Grasshopper.DataTree<Rhino.Geometry.Brep>();
 
-            foreach(Grasshopper.Kernel.Data.GH_Path path in bb.Paths)
+            foreach(Grasshopper.Kernel.Data.GH_Path path in topFaces.Paths)
             {
-                var breps=bb.Branch(path);
+                var breps=topFaces.Branch(path);
                 foreach (var brep in breps)
                 {
                     foreach (var face in brep.Faces)
@@ -325,13 +325,13 @@ namespace CyneDor
                                 // piece is the inner part.
                                 if (lenA > lenB)
                                 {
-                                    containIBrep.Add(splitFace[0], path);
-                                    largeBrep.Add(splitFace[1], path);
+                                    rimBreps.Add(splitFace[0], path);
+                                    innerBreps.Add(splitFace[1], path);
                                 }
                                 else
                                 {
-                                    containIBrep.Add(splitFace[1], path);
-                                    largeBrep.Add(splitFace[0], path);
+                                    rimBreps.Add(splitFace[1], path);
+                                    innerBreps.Add(splitFace[0], path);
                                 }
                             }
                         }
@@ -339,7 +339,7 @@ namespace CyneDor
                 }
             }
 
-            return (containIBrep,largeBrep);
+            return (rimBreps,innerBreps);
         }
 
         internal static Grasshopper.DataTree<Rhino.Geometry.Brep> ExtrudeByHeight(Grasshopper.DataTree<Rhino.Geometry.Brep> input, Grasshopper.DataTree<Rhino.Geometry.BoundingBox> _boundingbox_building)
@@ -382,11 +382,11 @@ namespace CyneDor
             {
                 foreach (Rhino.Geometry.Curve curve in input.Branch(path))
                 {
-                    if (curve == null || !curve.TryGetPolyline(out var vertex)) continue;
+                    if (curve == null || !curve.TryGetPolyline(out var polyline)) continue;
                     double curveLength = curve.GetLength();
                     if (curveLength <= Tol()) continue;
 
-                    foreach (var point in vertex)
+                    foreach (var point in polyline)
                     {
                         if (!curve.ClosestPoint(point, out var param)) continue;
 
@@ -582,17 +582,16 @@ namespace CyneDor
             if (allPlaced.Count==0)
                 return (Sheets_Brep, Sheets_Rect, Sheets_Label, Sheets_BrepNest, Sheets_FrameNest);
 
-            int maxSheetIndex=allPlaced.Max(p => p.SheetIndex)+1;
-            for (int s = 0; s < maxSheetIndex; s++)
+            int sheetCount=allPlaced.Max(p => p.SheetIndex)+1;
+            for (int s = 0; s < sheetCount; s++)
             {
                 var gp=new Grasshopper.Kernel.Data.GH_Path(s);
 
                 // Each sheet is shifted one sheet length plus one gap along X, so sheets sit side
                 // by side without overlapping.
                 double shiftX=s*(length+itemGap);
-                var bboxGlobal=globalBB;
 
-                var baseOrigin=new Rhino.Geometry.Point3d(bboxGlobal.Min.X+shiftX,bboxGlobal.Max.Y+itemGap,bboxGlobal.Min.Z);
+                var baseOrigin=new Rhino.Geometry.Point3d(globalBB.Min.X+shiftX,globalBB.Max.Y+itemGap,globalBB.Min.Z);
                 var basePlane=new Rhino.Geometry.Plane(baseOrigin,Rhino.Geometry.Vector3d.XAxis,Rhino.Geometry.Vector3d.YAxis);
                 var rect=new Rhino.Geometry.Rectangle3d(basePlane,length,width);
 
@@ -611,8 +610,8 @@ namespace CyneDor
 
                     Sheets_BrepNest.Add(b,gp);
 
-                    var b2=b.GetBoundingBox(true);
-                    var labelOrigin=new Rhino.Geometry.Point3d(b2.Min.X,b2.Max.Y+12.0,b2.Min.Z);
+                    var bb2=b.GetBoundingBox(true);
+                    var labelOrigin=new Rhino.Geometry.Point3d(bb2.Min.X,bb2.Max.Y+12.0,bb2.Min.Z);
                     var te=new Rhino.Geometry.TextEntity();
 
                     te.Plane=new Rhino.Geometry.Plane(labelOrigin,Rhino.Geometry.Vector3d.ZAxis);
@@ -647,9 +646,9 @@ namespace CyneDor
                     }
 
                     var move=new Rhino.Geometry.Vector3d(baseOrigin.X+margin+placed.X-bb.Min.X,baseOrigin.Y+margin+placed.Y-bb.Min.Y,0.0);
-                    var moveX = Rhino.Geometry.Transform.Translation(move);
-                    b.Transform(moveX);
-                    frame.Transform(moveX);
+                    var translation = Rhino.Geometry.Transform.Translation(move);
+                    b.Transform(translation);
+                    frame.Transform(translation);
 
                     Sheets_Brep.Add(b,gp);
                     // Frames are filed under the item's source path, not the sheet path, so they
