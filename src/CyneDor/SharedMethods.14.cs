@@ -125,7 +125,7 @@ namespace CyneDor
         /// Sorts the loop curves of each brep face by loop type:
         /// outer loops into the first tree, inner loops into the second.
         /// </summary>
-        internal static (DataTree<Curve> insideCurves, DataTree<Curve> outlineCurves) Sort_InOrOut(DataTree<Brep> objectBreps)
+        internal static (DataTree<Curve> outerCurves, DataTree<Curve> innerCurves) Sort_InOrOut(DataTree<Brep> objectBreps)
         {
             var outerLines = new DataTree<Curve>();
             var innerLines = new DataTree<Curve>();
@@ -145,8 +145,7 @@ namespace CyneDor
                             if (crv != null)
                             {
                                 // Outer loops go to the first returned tree and inner loops to the
-                                // second, whatever the local names suggest. Loops of other types
-                                // are dropped.
+                                // second. Loops of other types are dropped.
                                 if (loop.LoopType == BrepLoopType.Outer)
                                     outerLines.Add(crv, path);
                                 else if (loop.LoopType == BrepLoopType.Inner)

@@ -145,8 +145,8 @@ namespace CyneDor
         /// <returns>清理後的曲線、射線和曲面資料森林</returns>
         internal static (DataTree<Brep> cleanedSrf,
                     DataTree<Curve> cleanedOnlyCrv,
-                    DataTree<Curve> cleanedCrv,
-                    DataTree<Curve> cleanedLine) CleanedCrv(
+                    DataTree<Curve> cleanedOutline,
+                    DataTree<Curve> centerLine) CleanedCrv(
                     DataTree<Brep> Crvsrf,
                     DataTree<Curve> onlycrv,
                     DataTree<Curve> line)
@@ -246,8 +246,6 @@ namespace CyneDor
                     }
                 }
             }
-            // cleanedSrf (surfaces) fills cleanedSrf, cleanedOutlines fills cleanedCrv and
-            // centerLines fills cleanedLine.
             return (cleanedSrf, cleanedOnlyCrv, cleanedOutlines, centerLines);
         }
 

@@ -328,7 +328,7 @@ namespace CyneDor
             return result;
         }
         // 摊平
-        internal static (DataTree<Brep> andershrinkBrep, DataTree<Curve> andershrinkBrep_crv) FlattenBreps_crv(DataTree<Brep> wideSrf_crv)
+        internal static (DataTree<Brep> unrolledBrep, DataTree<Curve> unrolledLines) FlattenBreps_crv(DataTree<Brep> wideSrf_crv)
         {
             var result = new DataTree<Brep>();
             var resultCurves = new DataTree<Curve>();

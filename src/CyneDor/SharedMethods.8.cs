@@ -473,7 +473,7 @@ namespace CyneDor
 
         }
 
-        internal static (DataTree<Brep> corners, DataTree<int> incfIdx) ConerBrep(DataTree<Point3d> basePt, DataTree<Brep> wallsrf, double wall_material_thickness)
+        internal static (DataTree<Brep> corners, DataTree<int> wallsrf_idxs) ConerBrep(DataTree<Point3d> basePt, DataTree<Brep> wallsrf, double wall_material_thickness)
         {
 
             // Track which walls flank each basePt

@@ -192,7 +192,7 @@ namespace CyneDor
         //check whether "cutLine" overlaps any edge of the loop *away from* the
         //concave vertex (concaveIndex) and target vertex (targetIndex). An overlap
         //with a non-adjacent edge means the cut risks crossing the loop boundary.
-        internal static bool IsCrvIntersect(Polyline pl, LineCurve cutLine, int concaveIndex, int targetIndex)
+        internal static bool IsCrvClear(Polyline pl, LineCurve cutLine, int concaveIndex, int targetIndex)
         {
             Line cut = new Line(cutLine.PointAtStart, cutLine.PointAtEnd);
             // A closed polyline repeats its first point at the end, so n is the edge count. For i
@@ -414,7 +414,7 @@ namespace CyneDor
         /// returns the cut lines together with every outline vertex and the
         /// concave/convex start points.
         /// </summary>
-        internal static (DataTree<Curve> firstCut, DataTree<Point3d> concavePts, DataTree<Point3d> convexPts) MakeCutlines(DataTree<Curve> Out, DataTree<Curve> In)
+        internal static (DataTree<Curve> firstCut, DataTree<Point3d> everyPts, DataTree<Point3d> startPts) MakeCutlines(DataTree<Curve> Out, DataTree<Curve> In)
         {
             DataTree<(Point3d pt, int index, int count, Polyline pl)> ptsInfos = new();
             var info = new List<(GH_Path branch, Point3d pt, int index, int count, Polyline crv)>();
@@ -557,7 +557,7 @@ namespace CyneDor
                             var cut = new LineCurve(pt, cand);
 
                             //validate against the breps of this branch: the cut must lie inside one of them
-                            if (IsCrvIntersect(start.pl, cut, concaveIndex, start.count) &&
+                            if (IsCrvClear(start.pl, cut, concaveIndex, start.count) &&
                                 Srf.PathExists(path) && Srf.Branch(path).Any(b => !IsCrvOutside(b, cut)))
                             {
                                 result.Add((concaveIndex, cut), path);
@@ -692,7 +692,7 @@ namespace CyneDor
                             //validate against every brep of this branch, NOT [0]
                             //both fragmented breps share this exact edge, so checking
                             //only [0] would wrongly keep the line of sight that lies on both
-                            if (IsCrvIntersect(crv, cut, concaveIndex, count) &&
+                            if (IsCrvClear(crv, cut, concaveIndex, count) &&
                                 srf.PathExists(path))
                             {
                                 bool inside = false;
