@@ -363,7 +363,7 @@ namespace CyneDor
         /// pieces whose XY box centre coincides with an invalid outline's box centre. Breps with no
         /// cuts, or left whole by Split, bypass this filter. Both centre trees are returned too.
         /// </summary>
-        internal static (DataTree<Point3d> FlattenNameCen_tree, DataTree<Point3d> renameCen_tree, DataTree<Brep> flattenedWall_cutted) Cut_flattenWall(DataTree<Brep> flattenedWall, DataTree<Curve> final_cut, DataTree<Curve> unvalidCrv)
+        internal static (DataTree<Point3d> invalidCen_tree, DataTree<Point3d> pieceCen_tree, DataTree<Brep> flattenedWall_cutted) Cut_flattenWall(DataTree<Brep> flattenedWall, DataTree<Curve> final_cut, DataTree<Curve> unvalidCrv)
         {
             DataTree<Brep> flattenedWall_cut = new DataTree<Brep>();
             DataTree<Brep> flattenedWall_removeOut = new DataTree<Brep>();
@@ -371,8 +371,8 @@ namespace CyneDor
             foreach (var path in flattenedWall.Paths)
             {
                 var cutCrv = final_cut.Branch(path);
-                var branch_mesh = flattenedWall.Branch(path);
-                foreach (var f in branch_mesh)
+                var branch_brep = flattenedWall.Branch(path);
+                foreach (var f in branch_brep)
                 {
                     // A path absent from final_cut gives a null branch.
                     if (cutCrv == null || cutCrv.Count == 0)
@@ -398,13 +398,13 @@ namespace CyneDor
             }
 
             //get center point of nameCrv and final_cut
-            DataTree<Point3d> FlattenNameCen_tree = new DataTree<Point3d>();
+            DataTree<Point3d> invalidCen_tree = new DataTree<Point3d>();
             foreach (var path in unvalidCrv.Paths)
             {
-                var FlattenNames = unvalidCrv.Branch(path);
-                foreach (var FlattenName in FlattenNames)
+                var invalidCrvs = unvalidCrv.Branch(path);
+                foreach (var invalidCrv in invalidCrvs)
                 {
-                    if (FlattenName.TryGetPolyline(out Polyline polyline))
+                    if (invalidCrv.TryGetPolyline(out Polyline polyline))
                     {
                         double xMin = double.MaxValue, xMax = double.MinValue;
                         double yMin = double.MaxValue, yMax = double.MinValue;
@@ -420,16 +420,16 @@ namespace CyneDor
                         // Centre of the XY bounding box with Z set to 0, so only XY is compared.
                         // Example: (0,0),(4,0),(4,2),(0,2) gives (2,1,0).
                         Point3d center = new Point3d((xMin + xMax) / 2, (yMin + yMax) / 2, 0);
-                        FlattenNameCen_tree.Add(center, path);
+                        invalidCen_tree.Add(center, path);
                     }
                 }
             }
 
-            DataTree<Point3d> renameCen_tree = new DataTree<Point3d>();
+            DataTree<Point3d> pieceCen_tree = new DataTree<Point3d>();
             foreach (var path in flattenedWall_removeOut.Paths)
             {
-                var branch_mesh = flattenedWall_removeOut.Branch(path);
-                foreach (var item in branch_mesh)
+                var branch_brep = flattenedWall_removeOut.Branch(path);
+                foreach (var item in branch_brep)
                 {
                     double xMin = double.MaxValue, xMax = double.MinValue;
                     double yMin = double.MaxValue, yMax = double.MinValue;
@@ -441,21 +441,21 @@ namespace CyneDor
                         if (vertex.Location.Y > yMax) yMax = vertex.Location.Y;
                     }
                     Point3d center = new Point3d((xMin + xMax) / 2, (yMin + yMax) / 2, 0);
-                    // Centres are added in the same order as branch_mesh, so index i below refers
+                    // Centres are added in the same order as branch_brep, so index i below refers
                     // to the same piece.
-                    renameCen_tree.Add(center, path);
+                    pieceCen_tree.Add(center, path);
                 }
             }
 
             //keep the pieces whose center doesn't coincide with the center of an invalid region
             foreach (var path in flattenedWall_removeOut.Paths)
             {
-                var branch_mesh = flattenedWall_removeOut.Branch(path);
-                var branch_cen = renameCen_tree.Branch(path);
+                var branch_brep = flattenedWall_removeOut.Branch(path);
+                var branch_cen = pieceCen_tree.Branch(path);
                 // This is null when the path has no invalid outlines, and then every piece there
                 // is kept.
-                var branch_cen_uncut = FlattenNameCen_tree.Branch(path);
-                for (int i = 0; i < branch_mesh.Count; i++)
+                var branch_cen_uncut = invalidCen_tree.Branch(path);
+                for (int i = 0; i < branch_brep.Count; i++)
                 {
                     var match = false;
                     if (branch_cen_uncut != null)
@@ -471,14 +471,14 @@ namespace CyneDor
 
                     if (match == false)
                     {
-                        flattenedWall_cut.Add(branch_mesh[i], path);
+                        flattenedWall_cut.Add(branch_brep[i], path);
 
                     }
                 }
 
             }
 
-            return (FlattenNameCen_tree, renameCen_tree, flattenedWall_cut);
+            return (invalidCen_tree, pieceCen_tree, flattenedWall_cut);
         }
 
         /// <summary>
@@ -493,8 +493,8 @@ namespace CyneDor
 
             foreach (var path in flattenedWall_cutted.Paths)
             {
-                var branch_mesh = flattenedWall_cutted.Branch(path);
-                foreach (var item in branch_mesh)
+                var branch_brep = flattenedWall_cutted.Branch(path);
+                foreach (var item in branch_brep)
                 {
                     Brep capped = item.CapPlanarHoles(Tol());
                     if (capped != null)
@@ -511,8 +511,8 @@ namespace CyneDor
 
             foreach (var path in output.Paths)
             {
-                var branch_mesh = output.Branch(path);
-                foreach (var item in branch_mesh)
+                var branch_brep = output.Branch(path);
+                foreach (var item in branch_brep)
                 {
                     if (item.Faces.Count <= 1) continue;
                     capBrep.Add(item, path);
@@ -662,8 +662,8 @@ namespace CyneDor
 
             foreach (var path in nClosedBrep_join.Paths)
             {
-                var branch_mesh = nClosedBrep_join.Branch(path);
-                foreach (var item in branch_mesh)
+                var branch_brep = nClosedBrep_join.Branch(path);
+                foreach (var item in branch_brep)
                 {
                     // Merging happens on the brep itself. Its result is ignored, so breps with
                     // nothing to merge are still output.

@@ -49,15 +49,14 @@ namespace CyneDor {
 
                     // Find lowest face
                     BrepFace lowestFace = null;
-                    // This holds a Z value despite the name. The face whose bounding-box centre is
-                    // lowest is taken as the panel's bottom.
-                    double lowestY = double.MaxValue;
+                    // The face whose bounding-box centre is lowest is taken as the panel's bottom.
+                    double lowestZ = double.MaxValue;
                     foreach (BrepFace face in brep.Faces) {
                         BoundingBox bounds = face.GetBoundingBox(false);
                         Point3d center = bounds.Center;
                         double z = center.Z;
-                        if (z < lowestY) {
-                            lowestY = z;
+                        if (z < lowestZ) {
+                            lowestZ = z;
                             lowestFace = face;
                         }
                     }
