@@ -15,50 +15,50 @@ internal static partial class SharedMethods
     internal static Brep OutLoft
         (DataTree<Brep> input, BoundingBox bb, double thickness)
     {
-        DataTree<Curve> oc = new DataTree<Curve>();
+        DataTree<Curve> outlineCrvs = new DataTree<Curve>();
         foreach (var path in input.Paths)
         {
-            List<Brep> bl = input.Branch(path);
-            for (int i = 0; i < bl.Count; i++)
+            List<Brep> branch = input.Branch(path);
+            for (int i = 0; i < branch.Count; i++)
             {
-                var b = bl[i];
+                var b = branch[i];
                 if (b is not null)
                 {
-                    var e = new List<Curve>();
+                    var nakedEdges = new List<Curve>();
                     foreach (var edge in b.Edges)
                     {
                         // Naked edges are the open outer border of the surface; interior shared
                         // edges are left out.
                         if (edge.Valence == EdgeAdjacency.Naked)
                         {
-                            e.Add(edge.EdgeCurve);
+                            nakedEdges.Add(edge.EdgeCurve);
                         }
 
                     }
-                    var nc = Curve.JoinCurves(e, Tol());
-                    if (nc != null)
+                    var joined = Curve.JoinCurves(nakedEdges, Tol());
+                    if (joined != null)
                     {
-                        foreach (var curve in nc)
+                        foreach (var curve in joined)
                         {
-                            oc.Add(curve, path);
+                            outlineCrvs.Add(curve, path);
                         }
 
                     }
                 }
             }
         }
-        Curve fc = null;
-        foreach (var path in oc.Paths)
+        Curve boundary = null;
+        foreach (var path in outlineCrvs.Paths)
         {
-            List<Curve> cl = oc.Branch(path);
+            List<Curve> crvs = outlineCrvs.Branch(path);
             // Curves are sorted longest first, and only the longest curve of the last branch is
             // kept as the boundary.
-            cl.Sort((a, b) => b.GetLength().CompareTo(a.GetLength()));
-            fc = cl[0];
+            crvs.Sort((a, b) => b.GetLength().CompareTo(a.GetLength()));
+            boundary = crvs[0];
         }
-        if (fc != null)
+        if (boundary != null)
         {
-            var bbox = fc.GetBoundingBox(false);
+            var bbox = boundary.GetBoundingBox(false);
             // A boundary with no height spread is already flat, so no side loft is built and null
             // is returned.
             if (bbox.Max.Z - bbox.Min.Z < Tol())
@@ -66,21 +66,21 @@ internal static partial class SharedMethods
                 return null;
             }
         }
-        Curve tc = null;
-        if (fc != null)
+        Curve projected = null;
+        if (boundary != null)
         {
             // The boundary is projected onto a plane one thickness below the box bottom, so the
             // loft forms a skirt that closes the terrain below its lowest slice.
-            var tp = new Plane(
+            var bottomPlane = new Plane(
           new Point3d(bb.Min.X, bb.Min.Y, bb.Min.Z - thickness),
           Vector3d.ZAxis
       );
-            tc = Curve.ProjectToPlane(fc, tp);
+            projected = Curve.ProjectToPlane(boundary, bottomPlane);
         }
         Brep loft = null;
-        if (fc != null && tc != null)
+        if (boundary != null && projected != null)
         {
-            var lofts = Brep.CreateFromLoft(new List<Curve> { fc, tc }, Point3d.Unset, Point3d.Unset, LoftType.Normal, false);
+            var lofts = Brep.CreateFromLoft(new List<Curve> { boundary, projected }, Point3d.Unset, Point3d.Unset, LoftType.Normal, false);
             if (lofts != null && lofts.Length > 0)
             {
                 loft = lofts[0];

@@ -6,7 +6,6 @@ namespace CyneDor
 {
     internal static partial class SharedMethods
     {
-        #region method1
         /// <summary>
         /// Moves each wall-bottom curve from its source slab onto the matching nested slab, keyed
         /// by the shared tree path. Paths missing from either slab tree are skipped, so their
@@ -344,7 +343,7 @@ namespace CyneDor
 
         internal static Grasshopper.DataTree<Rhino.Geometry.Brep> ExtrudeByHeight(Grasshopper.DataTree<Rhino.Geometry.Brep> input, Grasshopper.DataTree<Rhino.Geometry.BoundingBox> _boundingbox_building)
         {
-            Grasshopper.DataTree<Rhino.Geometry.Brep> xx = new Grasshopper.DataTree<Rhino.Geometry.Brep>();
+            Grasshopper.DataTree<Rhino.Geometry.Brep> result = new Grasshopper.DataTree<Rhino.Geometry.Brep>();
 
             foreach (Grasshopper.Kernel.Data.GH_Path path in input.Paths)
             {
@@ -359,12 +358,12 @@ namespace CyneDor
                     Rhino.Geometry.Brep brep_extruded = r.Faces[0].CreateExtrusion(new Rhino.Geometry.LineCurve(Rhino.Geometry.Point3d.Origin, Rhino.Geometry.Point3d.Origin + ray), true);
                     if (brep_extruded != null)
                     {
-                        xx.Add(brep_extruded, path);
+                        result.Add(brep_extruded, path);
                     }
                 }
             }
 
-            return xx;
+            return result;
         }
 
         /// <summary>
@@ -374,9 +373,9 @@ namespace CyneDor
         /// </summary>
         internal static Grasshopper.DataTree<double> ExtractVertex(Grasshopper.DataTree<Rhino.Geometry.Curve> input)
         {
-            Grasshopper.DataTree<double> xx = new Grasshopper.DataTree<double>();
+            Grasshopper.DataTree<double> result = new Grasshopper.DataTree<double>();
 
-            if (input == null) return xx;
+            if (input == null) return result;
 
             foreach (Grasshopper.Kernel.Data.GH_Path path in input.Paths)
             {
@@ -393,36 +392,36 @@ namespace CyneDor
                         double vertexRatio = curve.GetLength(new Rhino.Geometry.Interval(curve.Domain.Min, param)) / curveLength;
                         if (vertexRatio <= Tol() || vertexRatio >= 1 - Tol()) continue;
 
-                        xx.Add(vertexRatio, path);
+                        result.Add(vertexRatio, path);
                     }
                 }
             }
 
-            return xx;
+            return result;
         }
 
         internal static Grasshopper.DataTree<double> BoundingBoxHeight(Grasshopper.DataTree<Rhino.Geometry.BoundingBox> input)
         {
-            Grasshopper.DataTree<double> xx = new Grasshopper.DataTree<double>();
+            Grasshopper.DataTree<double> result = new Grasshopper.DataTree<double>();
 
-            if (input == null) return xx;
+            if (input == null) return result;
 
             foreach (Grasshopper.Kernel.Data.GH_Path path in input.Paths)
             {
                 foreach (Rhino.Geometry.BoundingBox b in input.Branch(path))
                 {
-                    xx.Add(Math.Abs(b.Max.Z - b.Min.Z), path);
+                    result.Add(Math.Abs(b.Max.Z - b.Min.Z), path);
                 }
             }
 
-            return xx;
+            return result;
         }
 
         internal static Grasshopper.DataTree<Rhino.Geometry.Brep> ExtrudeHeight(Grasshopper.DataTree<Rhino.Geometry.Brep> input, Grasshopper.DataTree<double> heights, bool downward)
         {
-            Grasshopper.DataTree<Rhino.Geometry.Brep> xx = new Grasshopper.DataTree<Rhino.Geometry.Brep>();
+            Grasshopper.DataTree<Rhino.Geometry.Brep> result = new Grasshopper.DataTree<Rhino.Geometry.Brep>();
 
-            if (input == null) return xx;
+            if (input == null) return result;
 
             foreach (Grasshopper.Kernel.Data.GH_Path path in input.Paths)
             {
@@ -441,12 +440,12 @@ namespace CyneDor
                     Rhino.Geometry.Brep brep_extruded = r.Faces[0].CreateExtrusion(new Rhino.Geometry.Line(Rhino.Geometry.Point3d.Origin, ray).ToNurbsCurve(), true);
                     if (brep_extruded != null)
                     {
-                        xx.Add(brep_extruded, path);
+                        result.Add(brep_extruded, path);
                     }
                 }
             }
 
-            return xx;
+            return result;
         }
 
         /// <summary>
@@ -668,6 +667,5 @@ namespace CyneDor
 
             return (Sheets_Brep,Sheets_Rect,Sheets_Label,Sheets_BrepNest,Sheets_FrameNest);
         }
-        #endregion
     }
 }
