@@ -1,4 +1,4 @@
-// Stands in for the plug-in's account server (LaserFishAccount in src/CyneDor/SharedMethods.17.cs,
+// Stands in for the plug-in's account server (LaserFishAccount in src/CyneDor/SharedMethods.EngravingAndAccount.cs,
 // reached through the LASERFISH_API setting): /api/device/start, /api/device/claim, /api/entitlement.
 // It always refuses: every request gets HTTP 403 with {"error":"refused"}, never a token, an
 // entitlement or a key. Usage: AccountServer PORT (listens on 127.0.0.1), one log line per request.
