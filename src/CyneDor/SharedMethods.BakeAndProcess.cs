@@ -388,16 +388,16 @@ namespace CyneDor
 
             DataTree<Surface> baseSurface = ExtrudeCrv(baseLine, boundingBox);
             DataTree<Curve> baseEdge = Border_1(baseSurface, inputTree);
-            DataTree<Curve> vericPt = IntersectVertic(VerticLine(baseSurface), inputTree);
-            DataTree<Curve> plus_in_out_bd = Border_2(baseEdge, vericPt);
+            DataTree<Curve> verticLines = IntersectVertic(VerticLine(baseSurface), inputTree);
+            DataTree<Curve> plus_in_out_bd = Border_2(baseEdge, verticLines);
             DataTree<Brep> plus_hook = WallSurface(plus_in_out_bd);
             // Thickening works per upper branch, and Union joins each group before the paths are
             // lowered back.
             DataTree<Brep> thickBase = LowerBranch(Union(ThickWall(UpperBranch(plus_hook), material_thickness)));
-            (DataTree<Brep> surface, DataTree<int> slitCount) baseBtwnSrf = ConerBrep(BaseVerticPt(vericPt, plus_hook), plus_hook, material_thickness);
+            (DataTree<Brep> surface, DataTree<int> wallsrf_idxs) baseBtwnSrf = ConerBrep(BaseVerticPt(verticLines, plus_hook), plus_hook, material_thickness);
             DataTree<Brep> wallSlita = baseBtwnSrf.surface;
-            DataTree<int> wallSlitLength = baseBtwnSrf.slitCount;
-            DataTree<Brep> obtuseHooksWall = UnionOneByOne(thickBase, wallSlita, wallSlitLength);
+            DataTree<int> wallSlitIdx = baseBtwnSrf.wallsrf_idxs;
+            DataTree<Brep> obtuseHooksWall = UnionOneByOne(thickBase, wallSlita, wallSlitIdx);
             if (reportProgress != null) reportProgress(60);
 
             DataTree<Surface> connectedBaseSurface = ExtrudeCrv(connectedBaseLine, boundingBox);

@@ -37,7 +37,7 @@ namespace CyneDor
                         // is dropped and the neighbours wrap with modulo; for a closed square,
                         // Count is 5 and totalVertices is 4.
                         int totalVertices = polyline.Count - 1;
-                        int coplanarCount = 0;
+                        int rightAngleCount = 0;
 
                         for (int i = 0; i < totalVertices; i++) //判断有否交点位于同一个面内
                         {
@@ -53,17 +53,16 @@ namespace CyneDor
                             BC.Unitize();
 
                             // A dot product of two unit vectors near zero means the corner at B is
-                            // a right angle; it counts right-angle corners even though the counter
-                            // is named for coplanar points.
+                            // a right angle.
                             if (Math.Abs(Vector3d.Multiply(BA, BC)) < Tol())
                             {
-                                coplanarCount++;
+                                rightAngleCount++;
                             }
                         }
 
                         // Only outlines with at least two right-angle corners are kept as corner
                         // candidates; curves that are not polylines are dropped silently.
-                        if (coplanarCount >= 2)
+                        if (rightAngleCount >= 2)
                         {
                             touchedCrv_temp.Add(curve, path);
                         }

@@ -435,7 +435,7 @@ namespace CyneDor
 
         internal static DataTree<Brep> Vector_Z_transform(DataTree<Brep> surface)
         {
-            var Extrusion_normal = new DataTree<Brep>();
+            var upwardSurfaces = new DataTree<Brep>();
 
             foreach (var path in surface.Paths)
             {
@@ -456,11 +456,11 @@ namespace CyneDor
                         flip_surface.Flip();
                     }
 
-                    Extrusion_normal.Add(flip_surface, path);
+                    upwardSurfaces.Add(flip_surface, path);
                 }
             }
 
-            return Extrusion_normal;
+            return upwardSurfaces;
         }
 
         internal static DataTree<Brep> ExtrudeZ(DataTree<Brep> input, double thickness, bool downward)

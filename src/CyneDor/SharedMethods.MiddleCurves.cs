@@ -623,32 +623,32 @@ namespace CyneDor
         {
             // Each brep gets its own path by appending its index, so outlines of breps sharing a
             // branch are also compared.
-            var bs = new DataTree<Brep>();
+            var brepTree = new DataTree<Brep>();
             foreach (var path in input.Paths)
             {
-                var _input = input.Branch(path);
-                for (int i = 0; i < _input.Count; i++)
+                var branch = input.Branch(path);
+                for (int i = 0; i < branch.Count; i++)
                 {
                     var appendedPath = path.AppendElement(i);
-                    bs.Add(_input[i], appendedPath);
+                    brepTree.Add(branch[i], appendedPath);
                 }
             }
-            var cs = BrepOutline(bs, false);
-            var cs_output = new DataTree<Curve>();
+            var outlines = BrepOutline(brepTree, false);
+            var connectingLines = new DataTree<Curve>();
             var snapTol = 0.1;
-            var sa = cs.Paths.ToList();
+            var outlinePaths = outlines.Paths.ToList();
             var outlinesByPath = new Dictionary<string, List<Curve>>();
-            foreach (var p in sa)
+            foreach (var p in outlinePaths)
             {
-                outlinesByPath[p.ToString()] = cs.Branch(p).Where(c => c != null).ToList();
+                outlinesByPath[p.ToString()] = outlines.Branch(p).Where(c => c != null).ToList();
             }
             // Each unordered pair of outline paths is visited once, since j starts at i + 1.
-            for (int i = 0; i < sa.Count; i++)
+            for (int i = 0; i < outlinePaths.Count; i++)
             {
-                var outlinesA = outlinesByPath[sa[i].ToString()];
-                for (int j = i + 1; j < sa.Count; j++)
+                var outlinesA = outlinesByPath[outlinePaths[i].ToString()];
+                for (int j = i + 1; j < outlinePaths.Count; j++)
                 {
-                    var outlinesB = outlinesByPath[sa[j].ToString()];
+                    var outlinesB = outlinesByPath[outlinePaths[j].ToString()];
                     var candidates = new List<Point3d>();
                     foreach (var crvA in outlinesA)
                         foreach (var crvB in outlinesB)
@@ -688,14 +688,14 @@ namespace CyneDor
 
                     foreach (var li in lines)
                     {
-                        cs_output.Add(li, sa[i]);
+                        connectingLines.Add(li, outlinePaths[i]);
                         // Each line is stored under both paths, with a copy for the second.
-                        cs_output.Add(li.DuplicateCurve(), sa[j]);
+                        connectingLines.Add(li.DuplicateCurve(), outlinePaths[j]);
                     }
                 }
             }
-            cs_output = DelDupCrv(cs_output);
-            return cs_output;
+            connectingLines = DelDupCrv(connectingLines);
+            return connectingLines;
         }
 
     }

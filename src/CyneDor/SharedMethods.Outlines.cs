@@ -205,15 +205,15 @@ namespace CyneDor
 
             foreach (var path in breps.Paths)
             {
-                var _breps = breps.Branch(path);
+                var branchBreps = breps.Branch(path);
                 // Only branches with exactly two breps take the extrusion route. Branches with
                 // one, three or more go to flippedBreps.
-                if (_breps.Count == 2)
+                if (branchBreps.Count == 2)
                 {
                     // sort breps based on lowest Z
-                    _breps.Sort((a, b) => a.GetBoundingBox(false).Min.Z.CompareTo(b.GetBoundingBox(false).Min.Z));
+                    branchBreps.Sort((a, b) => a.GetBoundingBox(false).Min.Z.CompareTo(b.GetBoundingBox(false).Min.Z));
                     // extract extrusion breps base curve and project to world XY
-                    foreach (var face in _breps[0].Faces)
+                    foreach (var face in branchBreps[0].Faces)
                     {
                         foreach (var loop in face.Loops)
                         {
@@ -234,7 +234,7 @@ namespace CyneDor
                 else
                 {
                     // export breps that have one brep count for later
-                    flippedBreps.AddRange(_breps, path);
+                    flippedBreps.AddRange(branchBreps, path);
                 }
             }
 

@@ -583,7 +583,7 @@ namespace CyneDor
             // 2. base points one level up
             var sortUpBasePt = UpperBranch(basePt);
             // 3. base points offset by half the wall thickness
-            var rebuildRailedLine = new DataTree<Point3d>();
+            var offsetBasePts = new DataTree<Point3d>();
             foreach (var path in filter_adjacents.Paths)
             {
                 var curves = filter_adjacents.Branch(path);
@@ -621,7 +621,7 @@ namespace CyneDor
                     // goes to the basePt1 side.
                     if (otherMid == Point3d.Unset)
                     {
-                        rebuildRailedLine.Add(basePt1, path);
+                        offsetBasePts.Add(basePt1, path);
                     }
                     else
                     {
@@ -630,16 +630,16 @@ namespace CyneDor
                         // the corner. With thickness 4 the two candidates sit 2 units either side
                         // of the base point.
                         var chosen = basePt1.DistanceTo(otherMid) > basePt2.DistanceTo(otherMid) ? basePt1 : basePt2;
-                        rebuildRailedLine.Add(chosen, path);
+                        offsetBasePts.Add(chosen, path);
                     }
                 }
             }
 
             // 4. long lines through the offset points along the edges
             var crossCrv = new DataTree<Curve>();
-            foreach (var path in rebuildRailedLine.Paths)
+            foreach (var path in offsetBasePts.Paths)
             {
-                var newPts = rebuildRailedLine.Branch(path);
+                var newPts = offsetBasePts.Branch(path);
                 var curves = filter_adjacents.Branch(path);
                 if (curves == null || curves.Count == 0 || newPts == null || newPts.Count == 0) continue;
                 // Point i pairs with curve i because step 3 added exactly one point per curve, in
@@ -687,23 +687,23 @@ namespace CyneDor
             }
 
             // 6. collect the corner outline points
-            var cleaning_up_adjCrv = new DataTree<Point3d>();
+            var cornerOutlinePts = new DataTree<Point3d>();
 
             // MergeTree appends items under equal paths, so only points with matching paths share
             // an outline. Each branch with at least 3 points is later ordered by angle around its
             // average, using X and Y only, and closed into a polyline.
-            cleaning_up_adjCrv.MergeTree(rebuildRailedLine);
-            cleaning_up_adjCrv.MergeTree(stPts);
-            cleaning_up_adjCrv.MergeTree(sortUpBasePt);
+            cornerOutlinePts.MergeTree(offsetBasePts);
+            cornerOutlinePts.MergeTree(stPts);
+            cornerOutlinePts.MergeTree(sortUpBasePt);
 
             // Create a DataTree<Curve> to store the loft polylines
             var loftPolylines = new DataTree<Curve>();
 
             // Loop through each branch of the DataTree
-            foreach (var path in cleaning_up_adjCrv.Paths)
+            foreach (var path in cornerOutlinePts.Paths)
             {
                 // Get the list of Point3d on this branch
-                var pts = cleaning_up_adjCrv.Branch(path);
+                var pts = cornerOutlinePts.Branch(path);
                 // Only process if at least 3 points are available (otherwise it can't form a triangle)
                 if (pts != null && pts.Count >= 3)
                 {
